@@ -321,7 +321,7 @@ public class GameManager : MonoBehaviour
     void Start()
     {
         coverUntil = Time.realtimeSinceStartup + 1.4f;
-        StartRoute();
+        if (SceneManager.GetActiveScene().buildIndex != 0) StartRoute();   // в главном меню маршрут не начинается
         StartCoroutine(WarmUp());
     }
     public bool Loading { get { return Time.realtimeSinceStartup < coverUntil; } }
@@ -433,6 +433,46 @@ public class GameManager : MonoBehaviour
         for (int i = 0; i < 4; i++)
             for (int s = 0; s < 3; s++)
                 menuBtn[i, s] = Resources.Load<Texture2D>("UI/btn_" + btnKeys[i] + "_" + btnStates[s]);
+    }
+    bool menuSettings;
+    /// <summary>Главное меню: фон, логотип, пляшущая пицца и четыре кнопки.</summary>
+    void DrawMenu()
+    {
+        LoadMenu();
+        float W = Util.UI();
+        if (menuBg != null) GUI.DrawTexture(new Rect(0, 0, W, 720), menuBg, ScaleMode.ScaleAndCrop);
+        else Util.Box(new Rect(0, 0, W, 720), new Color(.05f, .02f, .12f, .7f));
+        if (menuLogo != null) GUI.DrawTexture(new Rect(W / 2f - 300, 30, 600, 200), menuLogo, ScaleMode.ScaleToFit);
+        else HudUi.Text(new Rect(0, 80, W, 100), "MOON SLICE", 72, HudUi.Cream, TextAnchor.MiddleCenter);
+        DancingPizza.Draw(W * 0.8f, 620f, 320f);
+        if (menuSettings)
+        {
+            HudUi.Holo(new Rect(W / 2f - 320f, 190f, 640f, 240f), new Color(.4f, .95f, 1f), 1f, Time.unscaledTime, 0.55f);
+            Settings.DrawPanel(W, 215);
+            if (HudUi.Button(new Rect(W / 2f - 140, 458, 280, 60), "Назад")) menuSettings = false;
+            return;
+        }
+        for (int i = 0; i < btnKeys.Length; i++)
+        {
+            if (!MenuButton(i, new Rect(W / 2f - 160, 250 + i * 84, 320, 66))) continue;
+            if (i == 0) SceneManager.LoadScene(1);
+            else if (i == 1) { menuNote = "Сохранений нет: каждая смена начинается заново"; menuNoteTimer = 3f; }
+            else if (i == 2) menuSettings = true;
+            else Application.Quit();
+        }
+        if (menuNoteTimer > 0f)
+            HudUi.Text(new Rect(0, 600, W, 40), menuNote, 24, new Color(1f, .94f, .88f, Mathf.Clamp01(menuNoteTimer)), TextAnchor.MiddleCenter);
+    }
+    // кнопка меню из текстур normal / hover / pressed; без текстуры — обычная с подписью
+    bool MenuButton(int i, Rect r)
+    {
+        var e = Event.current;
+        bool hov = r.Contains(e.mousePosition);
+        var t = menuBtn[i, hov ? (Input.GetMouseButton(0) ? 2 : 1) : 0] ?? menuBtn[i, 0];
+        if (t == null) return HudUi.Button(r, btnTitles[i]);
+        if (e.type == EventType.Repaint) GUI.DrawTexture(r, t, ScaleMode.ScaleToFit);
+        if (hov && e.type == EventType.MouseDown && e.button == 0) { e.Use(); return true; }
+        return false;
     }
     static Color WhoColor(string who)
     {
@@ -1261,6 +1301,7 @@ public class GameManager : MonoBehaviour
             clock = (s / 60).ToString("00") + ":" + (s % 60).ToString("00");
         }
         HudUi.OrderCard(36, 28, who, place, clock, prog, FaceColor(who));
+        if (seg.order != null) HudUi.PizzaCounter(36, 196, PizzaLeft, 3);
         HudUi.Progress(W, RouteProgress(), markPos, markState);
         HudUi.Score(W - 36 - 73 - 14, Tips, Combo, coinFlash);
         if (HudUi.PauseButton(new Rect(W - 36 - 73, 28, 73, 58))) Paused = true;
@@ -1409,6 +1450,9 @@ public class GameManager : MonoBehaviour
         WarmGlyphs();
         switch (State)
         {
+            case GState.Menu:
+                DrawMenu();
+                break;
             case GState.Dialog:
                 DrawDialog();
                 break;

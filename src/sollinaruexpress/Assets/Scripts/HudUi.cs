@@ -90,7 +90,7 @@ public static class HudUi
             new Vector4(rad, rad, rad, rad));
     }
 
-    public static void Plate(Rect r, float rad, Color fill, Color edge)
+    public static void Plate(Rect r, float rad, Color fill, Color edge = default(Color))
     {
         if (edge.a > 0f) { Slice(r, edge, rad); Slice(new Rect(r.x + 2, r.y + 2, r.width - 4, r.height - 4), fill, Mathf.Max(2, rad - 2)); }
         else Slice(r, fill, rad);
@@ -190,7 +190,7 @@ public static class HudUi
     }
 
     // ---------- текст с тенью ----------
-    public static void Text(Rect r, string s, int size, Color c, TextAnchor a, bool italic = false)
+    public static void Text(Rect r, string s, int size, Color c, TextAnchor a = TextAnchor.MiddleLeft, bool italic = false)
     {
         var st = Util.Style(size, a);
         if (italic) st.fontStyle = Util.HasFont ? FontStyle.Italic : FontStyle.BoldAndItalic;

@@ -11,6 +11,7 @@ public static class Settings
     public static float Volume = 1f;
     public static float Brightness = 1f;
     const string KVol = "set_volume", KBri = "set_brightness";
+    static bool unsaved;   // ползунок сдвинут, но ещё не отпущен
 
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     static void Boot()
@@ -84,6 +85,7 @@ public static class Settings
     {
         float x = W * 0.5f - 270f;
         bool touched = false;
+        bool letGo = Event.current.type == EventType.MouseUp;   // ползунок сам поглощает отпускание
 
         HudUi.Text(new Rect(x, y, 190, 44), "Громкость", 28, HudUi.Cream);
         float v1 = Slider(new Rect(x + 200, y + 12, 250, 20), Volume);
@@ -111,7 +113,8 @@ public static class Settings
                 FullScreenMode.FullScreenWindow);
         }
 
-        if (Event.current.type == EventType.MouseUp && touched) Save();
+        unsaved |= touched;
+        if (letGo && unsaved) { unsaved = false; Save(); }
         return touched;
     }
 
