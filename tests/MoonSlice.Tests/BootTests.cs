@@ -27,4 +27,30 @@ public class BootTests
         Assert.Contains("км/ч", Play.Screen);
         Assert.Empty(Player.Errors);
     }
+
+    [Fact]
+    public void Intro_shows_the_captions_in_turn_then_hands_the_ride_over_at_a_locked_18()
+    {
+        var gm = Play.Boot();
+        Play.Seconds(2f);
+        Assert.Contains("Блирби", Play.Screen);
+        Play.Seconds(3f);                             // 5 с: дядя отвечает
+        Assert.Contains("Будут. Сегодня целых три", Play.Screen);
+        Play.Seconds(3.5f);                           // 8.5 с: коробки на багажнике
+        Assert.Contains("Воздуха на Луне нет", Play.Screen);
+        Assert.True(gm.Intro);
+        Assert.Equal(3, System.Array.FindAll(gm.Bike.gameObject.GetComponentsInChildren<Transform>(), b => b.name == "PizzaBox").Length);
+        Play.Seconds(4f);                             // 12.5 с: поехали
+        Assert.Contains("Поняла. Поехали!", Play.Screen);
+        Assert.Equal(0f, gm.Bike.Speed);
+
+        Play.Seconds(1f);
+        Assert.False(gm.Intro);
+        Assert.NotNull(gm.Bike.Rider);
+        Assert.True(gm.Bike.Locked);
+        Play.Seconds(1.5f);
+        Assert.InRange(gm.Bike.Speed, 17.5f, 18f);
+        Play.Seconds(1f);
+        Assert.False(gm.Bike.Locked);
+    }
 }
