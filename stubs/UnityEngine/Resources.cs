@@ -1,8 +1,6 @@
 // Part of the stand-in for the Unity engine: resource loading (no assets ship
 // here, only the built-in primitive meshes), plus fonts, colliders and the
 // scene's ambient light settings.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public static class Resources
@@ -26,83 +24,16 @@ namespace UnityEngine
             return m as T;
         }
 
+        // The primitive's unit bounds: Cube and Sphere ±0.5, Cylinder and Capsule 2 tall, Quad flat.
         static Mesh BuiltinMesh(string name)
         {
-            switch (name)
-            {
-                case "Cube":
-                case "Sphere":
-                    return Box(name, 0.5f, 0.5f);
-                case "Cylinder":
-                case "Capsule":
-                    return Box(name, 0.5f, 1f);
-                case "Quad":
-                    return Quad();
-                default:
-                    return null;
-            }
-        }
-
-        // The 8 corners of the box ±hx on x and z, ±hy on y, and 12 triangles
-        // wound clockwise seen from outside (so their normals point out).
-        static Mesh Box(string name, float hx, float hy)
-        {
+            float hy = name == "Cylinder" || name == "Capsule" ? 1f : 0.5f, hz = name == "Quad" ? 0f : 0.5f;
+            if (name != "Cube" && name != "Sphere" && name != "Quad" && hy == 0.5f) return null;
             var v = new Vector3[8];
             for (int i = 0; i < 8; i++)
-                v[i] = new Vector3((i & 1) != 0 ? hx : -hx, (i & 2) != 0 ? hy : -hy, (i & 4) != 0 ? hx : -hx);
-
-            // Each face as four corner indices going round it.
-            int[][] faces =
-            {
-                new[] { 0, 2, 3, 1 }, // -z
-                new[] { 4, 5, 7, 6 }, // +z
-                new[] { 0, 4, 6, 2 }, // -x
-                new[] { 1, 3, 7, 5 }, // +x
-                new[] { 0, 1, 5, 4 }, // -y
-                new[] { 2, 6, 7, 3 }, // +y
-            };
-            var tris = new List<int>();
-            foreach (int[] f in faces)
-            {
-                AddOutward(tris, v, f[0], f[1], f[2]);
-                AddOutward(tris, v, f[0], f[2], f[3]);
-            }
-
-            var m = new Mesh();
+                v[i] = new Vector3((i & 1) != 0 ? 0.5f : -0.5f, (i & 2) != 0 ? hy : -hy, (i & 4) != 0 ? hz : -hz);
+            var m = new Mesh { vertices = v, triangles = new[] { 0, 2, 3, 0, 3, 1, 4, 5, 7, 4, 7, 6 } };
             m.name = name;
-            m.vertices = v;
-            m.triangles = tris.ToArray();
-            m.RecalculateNormals();
-            m.RecalculateBounds();
-            return m;
-        }
-
-        // Adds a,b,c in the order whose (b-a) x (c-a) points away from the centre.
-        static void AddOutward(List<int> tris, Vector3[] v, int a, int b, int c)
-        {
-            Vector3 e1 = v[b] - v[a], e2 = v[c] - v[a];
-            Vector3 n = new Vector3(e1.y * e2.z - e1.z * e2.y, e1.z * e2.x - e1.x * e2.z, e1.x * e2.y - e1.y * e2.x);
-            Vector3 mid = (v[a] + v[b] + v[c]) / 3f;
-            bool outward = n.x * mid.x + n.y * mid.y + n.z * mid.z > 0f;
-            tris.Add(a);
-            tris.Add(outward ? b : c);
-            tris.Add(outward ? c : b);
-        }
-
-        // ±0.5 on x and y in the z = 0 plane, facing -z.
-        static Mesh Quad()
-        {
-            var m = new Mesh();
-            m.name = "Quad";
-            m.vertices = new[]
-            {
-                new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f),
-                new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f),
-            };
-            m.uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) };
-            m.triangles = new[] { 0, 3, 1, 3, 0, 2 };
-            m.RecalculateNormals();
-            m.RecalculateBounds();
             return m;
         }
     }

@@ -40,87 +40,42 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        // The format and mip chain change nothing here: pixels are kept as Color.
+        // Pixels are kept as Color, row by row from the bottom-left, whatever the format.
         readonly Color[] pixels;
+        static Texture2D white;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            if (width < 0) width = 0;
-            if (height < 0) height = 0;
             this.width = width;
             this.height = height;
             pixels = new Color[width * height];
         }
 
-        // Coordinates outside the texture wrap or clamp as the wrap mode says.
-        int Index(int x, int y)
-        {
-            if (width == 0 || height == 0) return -1;
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                x = x < 0 ? 0 : (x >= width ? width - 1 : x);
-                y = y < 0 ? 0 : (y >= height ? height - 1 : y);
-            }
-            else
-            {
-                x %= width; if (x < 0) x += width;
-                y %= height; if (y < 0) y += height;
-            }
-            return y * width + x;
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
-            int i = Index(x, y);
-            if (i >= 0) pixels[i] = color;
+            if (x >= 0 && x < width && y >= 0 && y < height) pixels[y * width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            int i = Index(x, y);
-            return i >= 0 ? pixels[i] : new Color(0f, 0f, 0f, 0f);
-        }
-
-        // Row by row from the bottom-left, as many as fit.
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null) return;
-            int n = colors.Length < pixels.Length ? colors.Length : pixels.Length;
-            System.Array.Copy(colors, pixels, n);
-        }
+        public void SetPixels(Color[] colors) { System.Array.Copy(colors, pixels, System.Math.Min(colors.Length, pixels.Length)); }
 
         public void SetPixels32(Color32[] colors)
         {
-            if (colors == null) return;
-            int n = colors.Length < pixels.Length ? colors.Length : pixels.Length;
-            for (int i = 0; i < n; i++)
-            {
-                Color32 c = colors[i];
-                pixels[i] = new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-            }
+            for (int i = 0; i < colors.Length && i < pixels.Length; i++)
+                pixels[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
         }
 
-        // Nothing to upload: the pixels are already where GetPixel reads them.
         public void Apply() { }
-
-        static Texture2D white;
-        static readonly object whiteLock = new object();
 
         public static Texture2D whiteTexture
         {
             get
             {
-                lock (whiteLock)
+                if (ReferenceEquals(white, null))
                 {
-                    if (ReferenceEquals(white, null))
-                    {
-                        var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-                        for (int i = 0; i < t.pixels.Length; i++) t.pixels[i] = new Color(1f, 1f, 1f, 1f);
-                        t.name = "UnityWhite";
-                        white = t;
-                    }
-                    return white;
+                    white = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+                    for (int i = 0; i < white.pixels.Length; i++) white.pixels[i] = Color.white;
                 }
+                return white;
             }
         }
     }
