@@ -292,7 +292,7 @@ public class BikeController : MonoBehaviour
             Y += Vy * dt;
             // врезаешься в ворота (брус, нависающий над дорогой): отбой
             if (Y + 1.9f > 6.1f && Vy > -1f && RoadTiles.BeamAt(Z)) { Y = 4.2f; Vy = -2f; crestAir = false; g.HoleHit(new Vector3(X, Y + 1.5f, Z), "Врезалась в ворота! Минус 50 чаевых"); }
-            if (Y <= 0f) { Y = 0f; if (crestAir) { crestAir = false; } if (Vy < -1f) g.Puff(new Vector3(X, .3f, Z), new Color(.75f, .74f, .7f), .8f, 8); Vy = 0f; }
+            if (Y <= 0f || (Y <= 0.001f && Vy < 0f)) { Y = 0f; if (crestAir) { crestAir = false; } if (Vy < -1f) g.Puff(new Vector3(X, .3f, Z), new Color(.75f, .74f, .7f), .8f, 8); Vy = 0f; }
         }
         Z += Speed * dt;
         transform.position = Course.ToWorld(X, Y, Z);
