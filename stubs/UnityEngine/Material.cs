@@ -27,14 +27,6 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; }
 
-        internal Material CopyForInstance()
-        {
-            var m = new Material(shader) { name = name, renderQueue = renderQueue };
-            foreach (var kv in values) m.values[kv.Key] = kv.Value;
-            m.keywords.UnionWith(keywords);
-            return m;
-        }
-
         T Get<T>(string key, T otherwise) { return values.TryGetValue(key, out var v) ? (T)v : otherwise; }
 
         public Shader shader { get; set; }

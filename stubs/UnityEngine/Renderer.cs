@@ -46,51 +46,18 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        // Never mutated in place: a shallow copy of the renderer may share it.
         Material[] mats = new Material[0];
-        Material ownMaterial;
-        Renderer ownMaterialHolder;   // differs from this in a shallow copy of the renderer
 
         public Material sharedMaterial
         {
             get { return mats.Length > 0 ? mats[0] : null; }
-            set
-            {
-                var next = mats.Length > 0 ? (Material[])mats.Clone() : new Material[1];
-                next[0] = value;
-                mats = next;
-            }
+            set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])mats.Clone(); }
-            set { mats = value == null ? new Material[0] : (Material[])value.Clone(); }
-        }
+        public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); } }
 
-        // The renderer's own material: the first read makes a copy of the shared
-        // one and puts it in its place; a set puts the given material there.
-        public Material material
-        {
-            get
-            {
-                Material shared = sharedMaterial;
-                if (ReferenceEquals(shared, null)) return null;
-                if (!ReferenceEquals(shared, ownMaterial) || !ReferenceEquals(ownMaterialHolder, this))
-                {
-                    ownMaterial = shared.CopyForInstance();
-                    ownMaterialHolder = this;
-                    sharedMaterial = ownMaterial;
-                }
-                return ownMaterial;
-            }
-            set
-            {
-                ownMaterial = value;
-                ownMaterialHolder = this;
-                sharedMaterial = value;
-            }
-        }
+        // The renderer's own material: here the one it draws with.
+        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 
         public bool receiveShadows { get; set; } = true;
 
