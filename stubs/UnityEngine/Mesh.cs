@@ -76,12 +76,12 @@ namespace UnityEngine
             {
                 int ia = tris[t], ib = tris[t + 1], ic = tris[t + 2];
                 if ((uint)ia >= (uint)verts.Length || (uint)ib >= (uint)verts.Length || (uint)ic >= (uint)verts.Length) continue;
-                Vector3 n = Cross(verts[ib] - verts[ia], verts[ic] - verts[ia]);
+                Vector3 n = Vector3.Cross(verts[ib] - verts[ia], verts[ic] - verts[ia]);
                 acc[ia] = acc[ia] + n;
                 acc[ib] = acc[ib] + n;
                 acc[ic] = acc[ic] + n;
             }
-            for (int i = 0; i < acc.Length; i++) acc[i] = Unit(acc[i]);
+            for (int i = 0; i < acc.Length; i++) acc[i] = acc[i].normalized;
             norms = acc;
         }
 
@@ -115,16 +115,6 @@ namespace UnityEngine
             RecalculateBounds();
         }
 
-        static Vector3 Cross(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
-
-        static Vector3 Unit(Vector3 v)
-        {
-            float len = (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
-            return len > 1e-12f ? new Vector3(v.x / len, v.y / len, v.z / len) : new Vector3(0f, 0f, 0f);
-        }
     }
 
     public struct CombineInstance
