@@ -298,6 +298,7 @@ public class GameManager : MonoBehaviour
         I = this;
         Time.timeScale = 1f;
         Course.Reset();
+        HudUi.ResetScore();
         segs = Stages.Build();
         BuildRoute();
         SetupWorld();
@@ -898,7 +899,7 @@ public class GameManager : MonoBehaviour
         if (menuNoteTimer > 0f) menuNoteTimer -= udt;
         if (shake > 0) shake -= udt;
         if (coinFlash > 0) coinFlash -= udt;
-        if (State == GState.Playing && Input.GetKeyDown(KeyCode.Escape)) Paused = !Paused;
+        if (State == GState.Playing && !Intro && Input.GetKeyDown(KeyCode.Escape)) Paused = !Paused;
         else if (State != GState.Menu && State != GState.Playing && Input.GetKeyDown(KeyCode.Escape))
         {
             Time.timeScale = 1;

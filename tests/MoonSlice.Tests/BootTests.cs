@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +16,11 @@ public class BootTests
         Assert.Contains("Сорок восемь тысяч за Академию", Play.Screen);
         foreach (var part in new[] { "Ground", "RoadTile", "Gate", "Lamp", "Crater", "Sky", "Earth", "Bike", "Blirbi", "Pizzeria" })
             Assert.NotNull(GameObject.Find(part));
+        var panes = Object.FindObjectsOfType<Transform>().Where(t => t.name == "Window").Select(t => t.position).ToList();
+        Assert.Equal(panes.Count, panes.Distinct().Count());   // spread over the buildings' faces, none stacked
 
+        Play.Key(KeyCode.Escape);                     // no pause in the intro: a click still skips it
+        Assert.False(gm.Paused);
         Player.Click();
         Player.Run(2);
         float z = gm.Bike.Z;

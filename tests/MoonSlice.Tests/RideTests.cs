@@ -96,6 +96,24 @@ public class RideTests
         Assert.Empty(Player.Errors);
     }
 
+    [Fact]
+    public void Dust_in_the_lane_holds_the_bike_back_all_the_way_through_the_cloud()
+    {
+        var gm = Play.Ride();
+        Play.Seconds(2.3f);
+        gm.Bike.Z = 760f;
+        Assert.True(Play.Until(() => { gm.Bike.Z += 2f; return GameObject.Find("Dust") != null; }, 20f));
+        gm.Bike.Speed = 18f; gm.Bike.ResetHeat();
+        var slice = GameObject.Find("Dust").GetComponentsInChildren<Transform>()[1];   // the cloud's first slice
+        var (lane, z) = LaneAndZ(slice.position, gm.Bike.Z);
+        Assert.True(Play.Until(() => gm.Bike.Z > z - 25f, 40f));
+        for (int l = 2; l > lane; l--) Play.Key(KeyCode.A);
+        Assert.True(Play.Until(() => gm.Bike.Z > z + 20f, 4f));
+        Assert.InRange(gm.Bike.Speed, 10.9f, 11.1f);   // pulled down to 11 in the cloud, not only at its edge
+        Assert.Contains("Пыль в двигателе!", Play.Screen);
+        Assert.Empty(Player.Errors);
+    }
+
     // The obstacle's lane and place along the course, from where it stands in the world.
     static (int, float) LaneAndZ(Vector3 p, float from)
     {

@@ -156,6 +156,9 @@ public class StoryTests
         Assert.Equal(GState.Playing, fresh.State);
         Assert.True(fresh.Intro);
         Assert.Contains("Сорок восемь тысяч за Академию", Play.Screen);
+        Player.Click();
+        Player.Run(1);
+        Assert.Contains(Player.Shown(), t => t.size == 24 && t.text == "0");   // the HUD's tips count from 0 again
         Assert.Empty(Player.Errors);
     }
 

@@ -23,7 +23,7 @@ public class World : MonoBehaviour
     void Reg(GameObject g, float offset)
     {
         var p = g.transform.position;
-        items.Add(new Item { t = g.transform, offset = offset, bx = p.x, by = p.y, rot = g.transform.rotation });
+        items.Add(new Item { t = g.transform, offset = offset + p.z, bx = p.x, by = p.y, rot = g.transform.rotation });
     }
     Transform Follow(GameObject g) { followers.Add(g.transform); return g.transform; }
 
@@ -403,8 +403,10 @@ public class World : MonoBehaviour
             }
         }
         // house models in free spots away from larger scenery
-        if (HouseModels.Instance(0) != null)
+        var probe = HouseModels.Instance(0);   // only asks whether the models are there
+        if (probe != null)
         {
+            Object.Destroy(probe);
             var taken = new List<Vector3>();
             foreach (var it in items)
             {

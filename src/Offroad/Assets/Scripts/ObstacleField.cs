@@ -59,7 +59,7 @@ public class ObstacleField : MonoBehaviour
                 list.RemoveAt(i);
                 continue;
             }
-            if (o.done) continue;
+            if (o.done && o.kind != K.Dust) continue;
             // Dust bleeds a grey wash toward the bike for the approach so it
             // reads as something up ahead rather than a trigger on arrival.
             if (o.kind == K.Dust)

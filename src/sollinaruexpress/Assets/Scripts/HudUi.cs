@@ -331,6 +331,7 @@ public static class HudUi
 
     // ---------- очки с монеткой и комбо ----------
     static float dispScore;
+    public static void ResetScore() { dispScore = 0f; }   // новая поездка начинает счёт с нуля
 
     public static void Score(float right, int score, int combo, float flash)
     {
