@@ -58,11 +58,11 @@ public static class HouseModels
         // frente: el eje +Y local de la primera malla; se gira para que,
         // tras orientar la casa, mire hacia +Z
         var fwd = Vector3.forward;
-        var ecm = m.GetComponentInChildren<MeshFilter>(true);
-        if (ecm != null) fwd = ecm.transform.TransformDirection(Vector3.up);
+        var firstMesh = m.GetComponentInChildren<MeshFilter>(true);
+        if (firstMesh != null) fwd = firstMesh.transform.TransformDirection(Vector3.up);
         var q = Orient(m, rends);
-        var fand = q * fwd; fand.y = 0;
-        if (fand.sqrMagnitude > 0.04f) q = Quaternion.FromToRotation(fand.normalized, Vector3.forward) * q;
+        var flat = q * fwd; flat.y = 0;
+        if (flat.sqrMagnitude > 0.04f) q = Quaternion.FromToRotation(flat.normalized, Vector3.forward) * q;
         m.transform.rotation = q;
         var b = Bound(rends);
         float hs = Mathf.Max(b.size.x, b.size.z);
@@ -98,8 +98,8 @@ public static class HouseModels
             for (int i = 0; i < v.Length; i += 2)
                 pts.Add(mf.transform.TransformPoint(v[i]));
         }
-        var id = Quaternion.Euler(90f, 0f, 0f);        // rotacion por defecto
-        if (pts.Count < 100) return id;
+        var fallback = Quaternion.Euler(90f, 0f, 0f);        // rotacion por defecto
+        if (pts.Count < 100) return fallback;
         var cen = Vector3.zero;
         foreach (var p in pts) cen += p;
         cen /= pts.Count;
@@ -111,8 +111,8 @@ public static class HouseModels
             foreach (var p in pts) { amin = Mathf.Min(amin, p[ax]); amax = Mathf.Max(amax, p[ax]); }
             float h = amax - amin;
             if (h < 0.0001f) continue;
-            float rHigh = 0f, rLow = 0f;
-            int nH = 0, nL = 0;
+            float rLow = 0f, rHigh = 0f;
+            int nL = 0, nH = 0;
             foreach (var p in pts)
             {
                 float t = (p[ax] - amin) / h;
@@ -120,20 +120,20 @@ public static class HouseModels
                 float rr = 0f;
                 for (int k = 0; k < 3; k++) if (k != ax) rr += (p[k] - cen[k]) * (p[k] - cen[k]);
                 rr = Mathf.Sqrt(rr);
-                if (t <= 0.15f) { rHigh += rr; nH++; } else { rLow += rr; nL++; }
+                if (t <= 0.15f) { rLow += rr; nL++; } else { rHigh += rr; nH++; }
             }
-            if (nH == 0 || nL == 0) continue;
-            rHigh /= nH; rLow /= nL;
-            float z = Mathf.Max(rHigh, rLow) / Mathf.Max(0.0001f, Mathf.Min(rHigh, rLow));
+            if (nL == 0 || nH == 0) continue;
+            rLow /= nL; rHigh /= nH;
+            float z = Mathf.Max(rLow, rHigh) / Mathf.Max(0.0001f, Mathf.Min(rLow, rHigh));
             if (z > best)
             {
                 best = z;
-                var ax2 = Vector3.zero; ax2[ax] = rLow > rHigh ? 1f : -1f;
+                var ax2 = Vector3.zero; ax2[ax] = rHigh > rLow ? 1f : -1f;
                 bestAxis = ax2;
             }
         }
         // sin diferencia clara entre extremos
-        if (best < 1.15f || bestAxis == Vector3.zero) return id;
+        if (best < 1.15f || bestAxis == Vector3.zero) return fallback;
         return Quaternion.FromToRotation(bestAxis, Vector3.down);   // extremo ancho abajo
     }
 }

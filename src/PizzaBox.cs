@@ -73,10 +73,10 @@ public static class PizzaBox
 
         // carton
         Add(t, new Color(0.96f, 0.9f, 0.74f), Vector3.zero, new Vector3(0.85f, Thickness, 0.85f), 0);
-        Color red = new Color(1f, 0.45f, 0.12f);
+        Color orange = new Color(1f, 0.45f, 0.12f);
         // cruz naranja
-        Add(t, red, new Vector3(0, Thickness / 2 + 0.005f, 0), new Vector3(0.87f, 0.02f, 0.2f), 0);
-        Add(t, red, new Vector3(0, Thickness / 2 + 0.005f, 0), new Vector3(0.2f, 0.02f, 0.87f), 0);
+        Add(t, orange, new Vector3(0, Thickness / 2 + 0.005f, 0), new Vector3(0.87f, 0.02f, 0.2f), 0);
+        Add(t, orange, new Vector3(0, Thickness / 2 + 0.005f, 0), new Vector3(0.2f, 0.02f, 0.87f), 0);
         // rombo morado
         Add(t, new Color(0.43f, 0.34f, 0.63f), new Vector3(0, 0.1f, 0), new Vector3(0.3f, 0.02f, 0.3f), 45f);
         return t;

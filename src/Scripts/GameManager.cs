@@ -833,10 +833,10 @@ public class GameManager : MonoBehaviour
             var mr = mgo.GetComponent<Renderer>();
             mr.sharedMaterial = fm;
             mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            var mf = mgo.AddComponent<FxPuff>();
-            mf.billboard = true;
-            mf.roll = Random.Range(0f, 360f);
-            mf.Init(new Vector3(Random.Range(-4f, 4f), Random.Range(1f, 5f), Random.Range(-4f, 4f)), Random.Range(0.7f, 1.2f));
+            var fx = mgo.AddComponent<FxPuff>();
+            fx.billboard = true;
+            fx.roll = Random.Range(0f, 360f);
+            fx.Init(new Vector3(Random.Range(-4f, 4f), Random.Range(1f, 5f), Random.Range(-4f, 4f)), Random.Range(0.7f, 1.2f));
         }
         if (fm != null) return;
         // запасной путь, если атласа нет: разделяемые материалы и настоящие шары
@@ -989,8 +989,8 @@ public class GameManager : MonoBehaviour
                     Resolve(false, "Проехала мимо! " + Comments.Get(CustomerName, "missed"));
                 }
             }
-            float norm = segIndex + 1 < segs.Count && !segs[segIndex + 1].dialog && segs[segIndex + 1].order == null ? 110f : 260f;
-            if (phase == Phase.Cooldown && z - cooldownZ >= norm && !RadioBusy)
+            float cooldownLen = segIndex + 1 < segs.Count && !segs[segIndex + 1].dialog && segs[segIndex + 1].order == null ? 110f : 260f;
+            if (phase == Phase.Cooldown && z - cooldownZ >= cooldownLen && !RadioBusy)
                 NextSeg();
         }
         else
@@ -1197,41 +1197,41 @@ public class GameManager : MonoBehaviour
             float[] kx = { .9f, -2.2f, 2f, -.8f, 3.5f, -3.5f }, ky = { 1.1f, -1.4f, -3.4f, 3.7f, .2f, 2.6f };
             for (int i = 0; i < kx.Length; i++) signSeg(PrimitiveType.Cylinder, new Color(.3f, .75f, .3f), .77f, .6f, .1f, kx[i], ky[i]);
             // объёмная надпись из кубиков по маске 5×7, буквами к дорожке
-            var G = new[] {
+            var glyphs = new[] {
                 new[]{"11110","10001","10001","11110","10000","10000","10000"}, // P
                 new[]{"11111","00100","00100","00100","00100","00100","11111"}, // I
                 new[]{"11111","00001","00010","00100","01000","10000","11111"}, // Z
                 new[]{"11111","00001","00010","00100","01000","10000","11111"}, // Z
                 new[]{"01110","10001","10001","11111","10001","10001","10001"}};// A
-            Material gm = Util.Mat(cNeon, true);
+            Material letterMat = Util.Mat(cNeon, true);
             float cell = .5f, w = 14.5f, by = 5.7f;
             float gx = mid - side * 10.6f;
             mk(PrimitiveType.Cube, new Color(.2f, .14f, .34f), new Vector3(gx + side * .15f, by, 0), new Vector3(.2f, .3f, w + .6f), "LetterBase", false);
             for (int ch = 0; ch < 5; ch++)
                 for (int ci = 0; ci < 7; ci++)
                     for (int d = 0; d < 5; d++)
-                        if (G[ch][ci][d] == '1')
+                        if (glyphs[ch][ci][d] == '1')
                         {
                             float oz = -w * .5f + ch * 3f + d * cell + 0.25f;
                             var g = mk(PrimitiveType.Cube, Color.white, new Vector3(gx, by + 3.5f - ci * cell, -side * oz), new Vector3(.18f, cell * .92f, cell * .92f), "Letter", true);
-                            g.GetComponent<Renderer>().sharedMaterial = gm;
+                            g.GetComponent<Renderer>().sharedMaterial = letterMat;
                         }
         }
         // тёплый точечный свет у корпуса, чтобы пиццерия читалась издалека
         var lgo = new GameObject("PizzeriaLight");
-        var lz = lgo.AddComponent<Light>();
-        lz.type = LightType.Point;
-        lz.color = new Color(1f, .65f, .3f);
-        lz.intensity = 3.5f;
-        lz.range = 40f;
+        var lamp = lgo.AddComponent<Light>();
+        lamp.type = LightType.Point;
+        lamp.color = new Color(1f, .65f, .3f);
+        lamp.intensity = 3.5f;
+        lamp.range = 40f;
         lgo.transform.SetParent(root, false);
         lgo.transform.localPosition = new Vector3(mid - side * 12f, 4f, 0);
         var glgo = new GameObject("PizzeriaGlow");                          // неоновый ореол
-        var glght = glgo.AddComponent<Light>();
-        glght.type = LightType.Point;
-        glght.color = cNeon;
-        glght.intensity = 2.5f;
-        glght.range = 30f;
+        var glow = glgo.AddComponent<Light>();
+        glow.type = LightType.Point;
+        glow.color = cNeon;
+        glow.intensity = 2.5f;
+        glow.range = 30f;
         glgo.transform.SetParent(root, false);
         glgo.transform.localPosition = new Vector3(mid - side * 8f, 2.5f, 0);
 
@@ -1310,8 +1310,8 @@ public class GameManager : MonoBehaviour
         HudUi.Speedo(W, Bike.Speed, 26f);
         HudUi.Heat(W, Bike.Heat, Bike.Overheated);
 
-        bool z = AimActive && Pizzas.Count == 0;
-        if (z)
+        bool aiming = AimActive && Pizzas.Count == 0;
+        if (aiming)
         {
             Util.Box(new Rect(0, 0, W, 720), new Color(.6f, .4f, .9f, .06f));
             HudUi.ZoneBanner(W, 96, "ЗОНА БРОСКА", ZoneSecondsLeft());
@@ -1338,9 +1338,9 @@ public class GameManager : MonoBehaviour
         {
             float fage = toastCur != null ? toastAge : radioAge;
             float fleft = toastCur != null ? toastT : radioTimer;
-            DrawComm(W, line, fage, fleft, z ? 300f : 104f);
+            DrawComm(W, line, fage, fleft, aiming ? 300f : 104f);
         }
-        if (sayTimer > 0f) DrawSystem(W, z ? 400f : 290f);
+        if (sayTimer > 0f) DrawSystem(W, aiming ? 400f : 290f);
 
         if (Paused) DrawPause(W);
     }

@@ -55,7 +55,7 @@ public class BikeController : MonoBehaviour
         disk.transform.localPosition = new Vector3(0, .07f, 0);   // почти вплотную под рамой
         disk.transform.localRotation = Quaternion.Euler(90, 0, 0);
         disk.transform.localScale = new Vector3(3f, 0.75f * BikeController.ModelLength / 3.3f * 5.5f, 1f);   // под ДЛИННУЮ раму
-        var hdr = disk.GetComponent<Renderer>(); hdr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; hdr.sharedMaterial = HaloMat();
+        var haloRend = disk.GetComponent<Renderer>(); haloRend.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; haloRend.sharedMaterial = HaloMat();
         var dl = new GameObject("GlowLight").AddComponent<Light>(); dl.transform.SetParent(plane, false);
         dl.transform.localPosition = new Vector3(0, .5f, 0); dl.type = LightType.Point;
         dl.color = new Color(1, .6f, .2f); dl.range = 5f; dl.intensity = 1.4f; dl.shadows = LightShadows.None;

@@ -83,7 +83,7 @@ public static class HudUi
     }
 
     // ---------- примитивы ----------
-    static void Slice(Rect r, Color col, float rad)
+    static void RoundRect(Rect r, Color col, float rad)
     {
         rad = Mathf.Min(rad, Mathf.Min(r.width, r.height) * 0.5f);
         GUI.DrawTexture(r, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, col, Vector4.zero,
@@ -92,8 +92,8 @@ public static class HudUi
 
     public static void Plate(Rect r, float rad, Color fill, Color edge = default(Color))
     {
-        if (edge.a > 0f) { Slice(r, edge, rad); Slice(new Rect(r.x + 2, r.y + 2, r.width - 4, r.height - 4), fill, Mathf.Max(2, rad - 2)); }
-        else Slice(r, fill, rad);
+        if (edge.a > 0f) { RoundRect(r, edge, rad); RoundRect(new Rect(r.x + 2, r.y + 2, r.width - 4, r.height - 4), fill, Mathf.Max(2, rad - 2)); }
+        else RoundRect(r, fill, rad);
     }
 
     public static void Plate(Rect r, float rad) { Plate(r, rad, Panel, Edge); }
@@ -468,7 +468,7 @@ public static class HudUi
     public static void Speedo(float W, float speedMs, float maxMs)
     {
         const float R = 62f;
-        var c = new Vector2(W - MX - 88f, 588f);
+        var c = new Vector2(W - MarginX - 88f, 588f);
         var ring = HudTex("hud_speed");
         if (ring != null)
         {
@@ -501,7 +501,7 @@ public static class HudUi
         var ring = HudTex("hud_speed");
         if (ring != null)
         {
-            var c = new Vector2(W - MX - 88f, 588f);
+            var c = new Vector2(W - MarginX - 88f, 588f);
             float h = Mathf.Clamp01(heat);
             var col = Color.Lerp(Cyan, Orange, Mathf.Clamp01(h * 1.6f));
             if (h > 0.70f) col = Color.Lerp(Orange, new Color(1f, 0.25f, 0.2f), (h - 0.70f) / 0.30f);
@@ -521,7 +521,7 @@ public static class HudUi
             return;
         }
         const float W2 = 170f;
-        float x = W - MX - 88f - 84f - 190f, w = W2;
+        float x = W - MarginX - 88f - 84f - 190f, w = W2;
         float by = 628f;
         Text(new Rect(x, by - 30, w, 26), cooling ? "ПЕРЕГРЕВ" : "Двигатель", 20,
             cooling ? new Color(1f, 0.35f, 0.30f) : Cream, TextAnchor.MiddleLeft);
@@ -550,5 +550,5 @@ public static class HudUi
         GUI.color = old;
     }
 
-    public const float MX = 36f, MT = 28f;
+    public const float MarginX = 36f, MarginTop = 28f;
 }

@@ -7,10 +7,10 @@ public class ObstacleField : MonoBehaviour
 {
     public float Gap = 52f;
 
-    private class Ob { public GameObject go; public int lane; public float z, len; public K kind; public bool done; public int pat; }
-    private enum K { Hole, Ramp, Barrier, Boost, Dust, Coolant }
+    private class Obstacle { public GameObject go; public int lane; public float z, len; public Kind kind; public bool done; public int pat; }
+    private enum Kind { Hole, Ramp, Barrier, Boost, Dust, Coolant }
 
-    private readonly List<Ob> list = new List<Ob>();
+    private readonly List<Obstacle> list = new List<Obstacle>();
     private float nextZ = 60f;
     private float nextCoinZ = 40f;
     private float lastBz = float.NaN;
@@ -52,17 +52,17 @@ public class ObstacleField : MonoBehaviour
 
         for (int i = list.Count - 1; i >= 0; i--)
         {
-            Ob o = list[i];
+            Obstacle o = list[i];
             if (o.z + o.len < bz - 40f)
             {
                 if (o.go != null) Destroy(o.go);
                 list.RemoveAt(i);
                 continue;
             }
-            if (o.done && o.kind != K.Dust) continue;
+            if (o.done && o.kind != Kind.Dust) continue;
             // Dust bleeds a grey wash toward the bike for the approach so it
             // reads as something up ahead rather than a trigger on arrival.
-            if (o.kind == K.Dust)
+            if (o.kind == Kind.Dust)
             {
                 if (o.z - bz < 110f && o.z + o.len > bz - 10f && Random.value < 0.35f)
                     g.Puff(new Vector3(LaneX(o.lane) + Random.Range(-1.3f, 1.3f), 0.5f,
@@ -76,13 +76,13 @@ public class ObstacleField : MonoBehaviour
             }
             bool hit = bz >= o.z && lastBz <= o.z + o.len;
             bool inLane = Mathf.Abs(g.Bike.X - LaneX(o.lane)) < 1.9f;
-            float y = o.kind == K.Barrier ? 0.9f : o.kind == K.Coolant ? 1.8f : 0.5f;
+            float y = o.kind == Kind.Barrier ? 0.9f : o.kind == Kind.Coolant ? 1.8f : 0.5f;
             if (!hit || !inLane || g.Bike.Y >= y) continue;
             o.done = true;
             Vector3 at = new Vector3(LaneX(o.lane), 0f, Mathf.Max(bz, o.z));
-            if (o.kind == K.Hole) { g.HoleHit(at, null); continue; }
-            if (o.kind == K.Ramp) { g.Bike.LaunchRamp(); continue; }
-            if (o.kind == K.Coolant)
+            if (o.kind == Kind.Hole) { g.HoleHit(at, null); continue; }
+            if (o.kind == Kind.Ramp) { g.Bike.LaunchRamp(); continue; }
+            if (o.kind == Kind.Coolant)
             {
                 g.Bike.Cool(0.45f);
                 g.Puff(new Vector3(at.x, 0.8f, at.z), new Color(0.4f, 0.8f, 1f), 0.9f, 10);
@@ -91,7 +91,7 @@ public class ObstacleField : MonoBehaviour
                 o.go = null;
                 continue;
             }
-            if (o.kind == K.Boost)
+            if (o.kind == Kind.Boost)
             {
                 g.Bike.Boost();
                 if (!boostHintShown) { boostHintShown = true; g.Say("Ускоритель! Прыжок получится длиннее", 1.6f); }
@@ -130,19 +130,19 @@ public class ObstacleField : MonoBehaviour
         lastBz = bz;
     }
 
-    public void ClearRange(float @from, float to)
+    public void ClearRange(float from, float to)
     {
         for (int i = list.Count - 1; i >= 0; i--)
         {
-            Ob o = list[i];
-            if (o.z + o.len <= @from || o.z >= to) continue;
+            Obstacle o = list[i];
+            if (o.z + o.len <= from || o.z >= to) continue;
             if (o.go != null) Destroy(o.go);
             list.RemoveAt(i);
         }
         for (int i = coins.Count - 1; i >= 0; i--)
         {
             Coin c = coins[i];
-            if (c.z <= @from || c.z >= to) continue;
+            if (c.z <= from || c.z >= to) continue;
             if (c.t != null) Destroy(c.t.gameObject);
             coins.RemoveAt(i);
         }
@@ -150,7 +150,7 @@ public class ObstacleField : MonoBehaviour
 
     private bool Blocked(int lane, float z0, float z1)
     {
-        foreach (Ob o in list)
+        foreach (Obstacle o in list)
             if (o.lane == lane && o.z < z1 && o.z + o.len > z0) return true;
         return false;
     }
@@ -172,81 +172,81 @@ public class ObstacleField : MonoBehaviour
         {
             case 7: // boost strip into a long hole, a barrier on another lane
                 {
-                    Make(K.Boost, safe, z, 4f);
-                    Make(K.Hole, safe, z + 46f, 14f);
-                    Make(K.Barrier, other, z + 30f, 1.6f);
+                    Make(Kind.Boost, safe, z, 4f);
+                    Make(Kind.Hole, safe, z + 46f, 14f);
+                    Make(Kind.Barrier, other, z + 30f, 1.6f);
                     CoinLine(safe, z + 50f, 5, 4f, 3.2f); // a line over the hole you still have to clear
                     break;
                 }
             case 8: // dust field with coins in it, a barrier on another lane
                 {
-                    Make(K.Dust, safe, z, 24f);
+                    Make(Kind.Dust, safe, z, 24f);
                     CoinLine(safe, z + 2f, 6, 3.5f, 1f);
-                    Make(K.Barrier, other, z + 12f, 1.6f);
+                    Make(Kind.Barrier, other, z + 12f, 1.6f);
                     break;
                 }
             case 10: // coolant on one lane, a hole and a barrier on the others
                 {
-                    Make(K.Coolant, safe, z, 2.5f);
-                    Make(K.Hole, other, z + 2f, 9f);
-                    Make(K.Barrier, farOther, z + 8f, 1.6f);
+                    Make(Kind.Coolant, safe, z, 2.5f);
+                    Make(Kind.Hole, other, z + 2f, 9f);
+                    Make(Kind.Barrier, farOther, z + 8f, 1.6f);
                     break;
                 }
             case 9: // two ramps before a canyon across all lanes
                 {
-                    Make(K.Ramp, safe, z, 6f);
-                    Make(K.Ramp, other, z, 6f);
+                    Make(Kind.Ramp, safe, z, 6f);
+                    Make(Kind.Ramp, other, z, 6f);
                     // a full-corridor canyon, plus a dust bed past it
-                    Make(K.Hole, 0, z + 16f, 36f);
-                    Make(K.Hole, 1, z + 16f, 36f);
-                    Make(K.Hole, 2, z + 16f, 36f);
-                    Make(K.Dust, safe, z + 66f, 36f);
+                    Make(Kind.Hole, 0, z + 16f, 36f);
+                    Make(Kind.Hole, 1, z + 16f, 36f);
+                    Make(Kind.Hole, 2, z + 16f, 36f);
+                    Make(Kind.Dust, safe, z + 66f, 36f);
                     CoinLine(other, z + 20f, 7, 7f, 3.6f);
                     break;
                 }
             case 0:
                 {
-                    Make(K.Hole, safe, z, 10f);
+                    Make(Kind.Hole, safe, z, 10f);
                     if (Random.value < 0.7f) CoinLine(safe, z - 1f, 5, 3f, 2.3f);
                     break;
                 }
             case 1:
                 {
-                    Make(K.Hole, safe, z, 10f);
-                    Make(K.Hole, other, z + Random.Range(-4f, 4f), 10f);
+                    Make(Kind.Hole, safe, z, 10f);
+                    Make(Kind.Hole, other, z + Random.Range(-4f, 4f), 10f);
                     break;
                 }
             case 2:
                 {
-                    Make(K.Ramp, safe, z, 6f);
-                    Make(K.Hole, safe, z + 30f, 12f);
+                    Make(Kind.Ramp, safe, z, 6f);
+                    Make(Kind.Hole, safe, z + 30f, 12f);
                     CoinLine(safe, z + 12f, 6, 5f, 3.8f);
                     break;
                 }
             case 3:
                 {
-                    Make(K.Ramp, safe, z, 6f);
+                    Make(Kind.Ramp, safe, z, 6f);
                     if (Random.value < 0.6f) CoinLine(safe, z + 12f, 6, 5f, 3.8f);
                     break;
                 }
             case 4:
                 {
-                    Make(K.Hole, 0, z, 9f);
-                    Make(K.Hole, 1, z, 9f);
-                    Make(K.Hole, 2, z, 9f);
+                    Make(Kind.Hole, 0, z, 9f);
+                    Make(Kind.Hole, 1, z, 9f);
+                    Make(Kind.Hole, 2, z, 9f);
                     CoinLine(1, z - 1f, 5, 3f, 2.3f);
                     break;
                 }
             case 5:
                 {
-                    Make(K.Barrier, safe, z, 1.6f);
+                    Make(Kind.Barrier, safe, z, 1.6f);
                     if (Random.value < 0.7f) CoinLine(safe, z - 2f, 4, 2.2f, 2.3f);
                     break;
                 }
             default:
                 {
-                    Make(K.Barrier, safe, z, 1.6f);
-                    Make(K.Barrier, other, z + Random.Range(-3f, 3f), 1.6f);
+                    Make(Kind.Barrier, safe, z, 1.6f);
+                    Make(Kind.Barrier, other, z + Random.Range(-3f, 3f), 1.6f);
                     CoinLine(farOther, z - 4f, 5, 3f, 1f);
                     break;
                 }
@@ -276,35 +276,35 @@ public class ObstacleField : MonoBehaviour
     // pattern yields: the earlier pattern keeps that spot.
     bool Overlaps(int lane, float z, float len)
     {
-        foreach (Ob o in list)
+        foreach (Obstacle o in list)
             if (o.pat != curPat && o.lane == lane && z < o.z + o.len + 6f && z + len + 6f > o.z) return true;
         return false;
     }
-    private void Make(K kind, int lane, float z, float len)
+    private void Make(Kind kind, int lane, float z, float len)
     {
         if (Overlaps(lane, z, len)) return;
-        Ob o = new Ob { lane = lane, z = z, len = len, kind = kind, pat = curPat };
+        Obstacle o = new Obstacle { lane = lane, z = z, len = len, kind = kind, pat = curPat };
         Transform t = new GameObject(kind.ToString()).transform;
         float laneX = LaneX(lane);
         o.go = t.gameObject;
 
-        if (kind == K.Hole)
+        if (kind == Kind.Hole)
         {
             // Dark pit split along its run, with glowing edge strips.
-            Color mud = new Color(1f, 0.45f, 0.1f);
+            Color rim = new Color(1f, 0.45f, 0.1f);
             int n = Mathf.Max(1, Mathf.CeilToInt(len / 4f));
             float step = len / n;
             for (int i = 0; i < n; i++)
             {
                 Transform s = Slice(t, laneX, z + i * step, step);
                 Part(s, new Color(0.01f, 0.01f, 0.03f), new Vector3(0f, 0.14f, step * 0.5f), new Vector3(3.3f, 0.05f, step + 0.04f), false);
-                Part(s, mud, new Vector3(-1.62f, 0.17f, step * 0.5f), new Vector3(0.12f, 0.06f, step + 0.04f), true);
-                Part(s, mud, new Vector3(1.62f, 0.17f, step * 0.5f), new Vector3(0.12f, 0.06f, step + 0.04f), true);
-                if (i == 0) Part(s, mud, new Vector3(0f, 0.17f, 0f), new Vector3(3.3f, 0.06f, 0.2f), true);
-                if (i == n - 1) Part(s, mud, new Vector3(0f, 0.17f, step), new Vector3(3.3f, 0.06f, 0.2f), true);
+                Part(s, rim, new Vector3(-1.62f, 0.17f, step * 0.5f), new Vector3(0.12f, 0.06f, step + 0.04f), true);
+                Part(s, rim, new Vector3(1.62f, 0.17f, step * 0.5f), new Vector3(0.12f, 0.06f, step + 0.04f), true);
+                if (i == 0) Part(s, rim, new Vector3(0f, 0.17f, 0f), new Vector3(3.3f, 0.06f, 0.2f), true);
+                if (i == n - 1) Part(s, rim, new Vector3(0f, 0.17f, step), new Vector3(3.3f, 0.06f, 0.2f), true);
             }
         }
-        else if (kind == K.Ramp)
+        else if (kind == Kind.Ramp)
         {
             float rise = 1.3f;
             float ang = Mathf.Atan2(rise, len) * Mathf.Rad2Deg;
@@ -320,7 +320,7 @@ public class ObstacleField : MonoBehaviour
                 Part(t, new Color(1f, 0.85f, 0.2f), new Vector3(0.45f, 0.22f, rz), new Vector3(1f, 0.05f, 0.22f), true).transform.localRotation = Quaternion.Euler(0f, 35f, 0f);
             }
         }
-        else if (kind == K.Boost)
+        else if (kind == Kind.Boost)
         {
             Course.Place(t, new Vector3(laneX, 0f, z), Quaternion.Euler(-Pitch(z, len), 0f, 0f));
             Color aqua = new Color(0.2f, 1f, 0.9f);
@@ -332,7 +332,7 @@ public class ObstacleField : MonoBehaviour
                 Part(t, aqua, new Vector3(0.55f, 0.11f, rz), new Vector3(1.3f, 0.05f, 0.25f), true).transform.localRotation = Quaternion.Euler(0f, 30f, 0f);
             }
         }
-        else if (kind == K.Coolant)
+        else if (kind == Kind.Coolant)
         {
             Course.Place(t, new Vector3(laneX, 0f, z), Quaternion.Euler(-Pitch(z, len), 0f, 0f));
             Color ice = new Color(0.4f, 0.8f, 1f);
@@ -342,7 +342,7 @@ public class ObstacleField : MonoBehaviour
                 .GetComponent<MeshFilter>().sharedMesh = Resources.GetBuiltinResource<Mesh>("Capsule.fbx");
             Part(t, new Color(0.9f, 0.97f, 1f), new Vector3(0f, 0.9f, len * 0.5f), new Vector3(0.3f, 0.7f, 0.3f), true);
         }
-        else if (kind == K.Dust)
+        else if (kind == Kind.Dust)
         {
             // Soft terrain: a grey wash, sliced too, so it rides the surface
             // rather than cutting a straight grey edge across it.
@@ -365,13 +365,13 @@ public class ObstacleField : MonoBehaviour
             // A painted barrier: concrete body on the lane, striped so it
             // reads as a barrier and not a bench.
             Course.Place(t, new Vector3(laneX, 0f, z), Quaternion.Euler(-Pitch(z, len), 0f, 0f));
-            Color org = new Color(1f, 0.6f, 0.15f);
+            Color orange = new Color(1f, 0.6f, 0.15f);
             Part(t, new Color(0.62f, 0.58f, 0.72f), new Vector3(0f, 0.5f, len * 0.5f), new Vector3(3f, 1f, len), false);   // cement body
             Part(t, new Color(0.92f, 0.88f, 0.86f), new Vector3(0f, 1f, len * 0.5f), new Vector3(3.06f, 0.16f, len + 0.06f), false);
             Part(t, new Color(0.16f, 0.12f, 0.24f), new Vector3(0f, 0.42f, -0.02f), new Vector3(2.8f, 0.6f, 0.06f), false); // face panel
             // oblique safety stripes
             for (float sx = -1.2f; sx <= 1.21f; sx += 0.4f)
-                Part(t, org, new Vector3(sx, 0.42f, -0.06f), new Vector3(0.18f, 0.62f, 0.05f), true).transform.localRotation = Quaternion.Euler(0f, 0f, 35f);
+                Part(t, orange, new Vector3(sx, 0.42f, -0.06f), new Vector3(0.18f, 0.62f, 0.05f), true).transform.localRotation = Quaternion.Euler(0f, 0f, 35f);
         }
         list.Add(o);
     }

@@ -32,7 +32,7 @@ public class World : MonoBehaviour
         Color[] c = { new Color(0.3f, 0.95f, 1f), new Color(1f, 0.2f, 0.7f), new Color(1f, 0.85f, 0.2f), new Color(0.6f, 0.4f, 1f) };
         return c[i % c.Length];
     }
-    static float RS() { return Random.value < 0.5f ? 1f : -1f; }
+    static float RandomSign() { return Random.value < 0.5f ? 1f : -1f; }
 
     void BuildGround()
     {
@@ -252,7 +252,7 @@ public class World : MonoBehaviour
             int kind = (i % 12 == 0) ? 2 : (i % 3 == 0) ? 1 : 0;
             float d = kind == 2 ? Random.Range(50f, 110f) : kind == 1 ? Random.Range(16f, 34f) : Random.Range(4f, 13f);
             float rim = d * 0.5f * 1.35f;
-            float x = RS() * (rim + 11f + (kind == 2 ? Random.Range(10f, 120f) : (Random.value < 0.4f ? Random.Range(0f, 14) : Random.Range(5f, 110f))));
+            float x = RandomSign() * (rim + 11f + (kind == 2 ? Random.Range(10f, 120f) : (Random.value < 0.4f ? Random.Range(0f, 14) : Random.Range(5f, 110f))));
             float oz = Random.Range(0, L);
             float depth = Mathf.Clamp(d * 0.022f, 0.12f, 1.6f);
             var cg = Util.Prim(PrimitiveType.Cube, Color.white, new Vector3(x, 0, 0), new Vector3(d * 0.5f, depth, d * 0.5f), "Crater", false);
@@ -268,7 +268,7 @@ public class World : MonoBehaviour
         for (int i = 0; i < 130; i++)
         {
             float s = Random.Range(0.6f, 2.4f);
-            var rock = Util.Prim(PrimitiveType.Cube, new Color(0.30f, 0.28f, 0.40f), new Vector3(RS() * Random.Range(16f, 100f), s * 0.4f, 0), new Vector3(s, s * 0.8f, s * 1.2f), "Rock", false);
+            var rock = Util.Prim(PrimitiveType.Cube, new Color(0.30f, 0.28f, 0.40f), new Vector3(RandomSign() * Random.Range(16f, 100f), s * 0.4f, 0), new Vector3(s, s * 0.8f, s * 1.2f), "Rock", false);
             rock.transform.rotation = Quaternion.Euler(Random.Range(0, 30f), Random.Range(0, 360f), Random.Range(0, 30f));
             Reg(rock, Random.Range(0, L));
         }
@@ -287,7 +287,7 @@ public class World : MonoBehaviour
         };
         for (int i = 0; i < 40; i++)
         {
-            float side = RS(), oz = Random.Range(0, L);
+            float side = RandomSign(), oz = Random.Range(0, L);
             if (i % 2 == 0)
             {
                 float r = Random.Range(3.5f, 6.5f), h = Random.Range(12f, 55f);
@@ -367,7 +367,7 @@ public class World : MonoBehaviour
         };
         for (int k = 0; k < 22; k++)
         {
-            float side = RS(), oz = Random.Range(0, L);
+            float side = RandomSign(), oz = Random.Range(0, L);
             float cx = side * Random.Range(20f, 62f), rs = Random.Range(3f, 5.5f);
             var nm = podNeon[Random.Range(0, 4)];
             switch (k % 3)
@@ -426,7 +426,7 @@ public class World : MonoBehaviour
                 float hx = 0f, hz = 0f;
                 for (int tries = 0; tries < 60 && !ok; tries++)
                 {
-                    hx = RS() * Random.Range(28f, 110f);
+                    hx = RandomSign() * Random.Range(28f, 110f);
                     hz = Random.Range(0, L);
                     ok = true;
                     foreach (var o in taken)
@@ -630,8 +630,8 @@ public class World : MonoBehaviour
             it.t.rotation = Course.Rot(d) * it.rot;
         }
         ground.position = new Vector3(camPos.x, ground.position.y, camPos.z);
-        var gO = new Vector2(camPos.x, camPos.z) / GroundTile;
-        groundMat.mainTextureOffset = gO; if (groundMat.HasProperty("_BaseMap")) groundMat.SetTextureOffset("_BaseMap", gO);
+        var groundOffset = new Vector2(camPos.x, camPos.z) / GroundTile;
+        groundMat.mainTextureOffset = groundOffset; if (groundMat.HasProperty("_BaseMap")) groundMat.SetTextureOffset("_BaseMap", groundOffset);
         sky.position = new Vector3(camPos.x, 0, camPos.z);
         float yawDeg = Course.Yaw(camZ) * Mathf.Rad2Deg;
         sky.rotation = Quaternion.Euler(0, yawDeg * 0.3f, 0);
@@ -674,7 +674,7 @@ public class World : MonoBehaviour
             if (shootNext <= 0f)
             {
                 shootNext = Random.Range(7f, 16f); shootT = 0;
-                float sSide = RS();
+                float sSide = RandomSign();
                 float px = sSide * Random.Range(200f, 900f), py = Random.Range(450f, 900f);
                 shoot.localPosition = new Vector3(px, py, 1900f);
                 shootDir = new Vector3(-sSide, -0.35f, 0f).normalized;
@@ -693,7 +693,7 @@ public class World : MonoBehaviour
             s.gameObject.SetActive(true);
             if (sz[i] < camZ - 6 || sz[i] > camZ + Behind)
             {
-                sx[i] = gm.Bike.X * 0.5f + RS() * Random.Range(3f, 9f);
+                sx[i] = gm.Bike.X * 0.5f + RandomSign() * Random.Range(3f, 9f);
                 sy[i] = Random.Range(0.3f, 5f);
                 sz[i] = camZ + Random.Range(15f, 70f);
             }
