@@ -24,9 +24,8 @@ public static class PizzaBox
             prefabTried = true;
             boxPrefab = Resources.Load<GameObject>("Models/pizzabox");
         }
-        var pref = boxPrefab;
-        if (pref == null) return false;
-        var inst = Object.Instantiate(pref, root);
+        if (boxPrefab == null) return false;
+        var inst = Object.Instantiate(boxPrefab, root);
         inst.transform.localPosition = Vector3.zero;
         inst.transform.localRotation = Quaternion.identity;
         inst.transform.localScale = Vector3.one;

@@ -735,7 +735,7 @@ public class GameManager : MonoBehaviour
         Toast("Дядя", msg ?? Pick(holeLines));
         Puff(p + Vector3.up * 0.5f, new Color(1, .45f, .1f), 0.8f, 10);
     }
-    static string Pick(string[] a) { return a[UnityEngine.Random.Range(0, a.Length)]; }
+    static string Pick(string[] a) { return a[Random.Range(0, a.Length)]; }
     static readonly string[] holeLines = { "Яма! Минус 50 чаевых", "Осторожнее! Минус 50 чаевых", "Это были мои чаевые! Минус 50" };
     static readonly string[] perfectLines = { "Горяченькая!", "Чаевые за стиль!", "Прямо в окно! Ты кто, снайпер?" };
     static readonly string[] edgeLines = { "Поймал! Чуть не уронил.", "Горячая? Остыла за три секунды!", "Ладно, сойдёт." };
@@ -806,8 +806,8 @@ public class GameManager : MonoBehaviour
         return m;
     }
     // разделяемые материалы вместо копий на каждую частицу
-    static readonly System.Collections.Generic.Dictionary<int, Material> fxMats = new System.Collections.Generic.Dictionary<int, Material>();
-    static readonly System.Collections.Generic.Dictionary<Color, Material> puffMats = new System.Collections.Generic.Dictionary<Color, Material>();
+    static readonly Dictionary<int, Material> fxMats = new Dictionary<int, Material>();
+    static readonly Dictionary<Color, Material> puffMats = new Dictionary<Color, Material>();
     static Material PuffMat(Color c)
     {
         Material m;

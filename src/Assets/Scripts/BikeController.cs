@@ -54,7 +54,7 @@ public class BikeController : MonoBehaviour
         disk.name = "GlowHalo"; disk.transform.SetParent(plane, false);
         disk.transform.localPosition = new Vector3(0, .07f, 0);   // почти вплотную под рамой
         disk.transform.localRotation = Quaternion.Euler(90, 0, 0);
-        disk.transform.localScale = new Vector3(3f, 0.75f * BikeController.ModelLength / 3.3f * 5.5f, 1f);   // под ДЛИННУЮ раму
+        disk.transform.localScale = new Vector3(3f, 0.75f * ModelLength / 3.3f * 5.5f, 1f);   // под ДЛИННУЮ раму
         var haloRend = disk.GetComponent<Renderer>(); haloRend.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; haloRend.sharedMaterial = HaloMat();
         var dl = new GameObject("GlowLight").AddComponent<Light>(); dl.transform.SetParent(plane, false);
         dl.transform.localPosition = new Vector3(0, .5f, 0); dl.type = LightType.Point;
@@ -95,10 +95,9 @@ public class BikeController : MonoBehaviour
         Vector3 wp = transform.position;
         inst.transform.position += new Vector3(wp.x - b.center.x, wp.y - b.min.y, wp.z - b.center.z);
         // текстура: первая найденная из BaseColorNames
-        Texture2D base_ = null;
-        foreach (var nm in BaseColorNames) { base_ = Resources.Load<Texture2D>(nm); if (base_ != null) break; }
-        var mat = Util.Mat(base_ != null ? Color.white : new Color(.66f, .5f, .86f), false);
-        var tex = base_;
+        Texture2D tex = null;
+        foreach (var nm in BaseColorNames) { tex = Resources.Load<Texture2D>(nm); if (tex != null) break; }
+        var mat = Util.Mat(tex != null ? Color.white : new Color(.66f, .5f, .86f), false);
         if (tex != null) { if (mat.HasProperty("_BaseMap")) mat.SetTexture("_BaseMap", tex); if (mat.HasProperty("_MainTex")) mat.SetTexture("_MainTex", tex);
                            mat.EnableKeyword("_EMISSION"); if (mat.HasProperty("_EmissionMap")) mat.SetTexture("_EmissionMap", tex);
                            if (mat.HasProperty("_EmissionColor")) mat.SetColor("_EmissionColor", new Color(.55f, .55f, .55f)); }
@@ -292,7 +291,7 @@ public class BikeController : MonoBehaviour
             Y += Vy * dt;
             // врезаешься в ворота (брус, нависающий над дорогой): отбой
             if (Y + 1.9f > 6.1f && Vy > -1f && RoadTiles.BeamAt(Z)) { Y = 4.2f; Vy = -2f; crestAir = false; g.HoleHit(new Vector3(X, Y + 1.5f, Z), "Врезалась в ворота! Минус 50 чаевых"); }
-            if (Y <= 0f || (Y <= 0.001f && Vy < 0f)) { Y = 0f; if (crestAir) { crestAir = false; } if (Vy < -1f) g.Puff(new Vector3(X, .3f, Z), new Color(.75f, .74f, .7f), .8f, 8); Vy = 0f; }
+            if (Y <= 0f || (Y <= 0.001f && Vy < 0f)) { Y = 0f; crestAir = false; if (Vy < -1f) g.Puff(new Vector3(X, .3f, Z), new Color(.75f, .74f, .7f), .8f, 8); Vy = 0f; }
         }
         Z += Speed * dt;
         transform.position = Course.ToWorld(X, Y, Z);

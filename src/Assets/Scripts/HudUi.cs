@@ -142,7 +142,7 @@ public static class HudUi
             var src = ObstacleField.CoinTemplate();
             if (src != null)
             {
-                var go = UnityEngine.Object.Instantiate(src);
+                var go = Object.Instantiate(src);
                 go.SetActive(true);
                 go.name = "HudCoin";
                 coinT = go.transform;
@@ -520,8 +520,7 @@ public static class HudUi
             if (cooling) Text(new Rect(c.x - 230, c.y + 36f, 150, 26), "ПЕРЕГРЕВ", 20, new Color(1f, 0.35f, 0.30f), TextAnchor.MiddleRight);
             return;
         }
-        const float W2 = 170f;
-        float x = W - MarginX - 88f - 84f - 190f, w = W2;
+        float x = W - MarginX - 88f - 84f - 190f, w = 170f;
         float by = 628f;
         Text(new Rect(x, by - 30, w, 26), cooling ? "ПЕРЕГРЕВ" : "Двигатель", 20,
             cooling ? new Color(1f, 0.35f, 0.30f) : Cream, TextAnchor.MiddleLeft);

@@ -201,20 +201,19 @@ public static class Util
         }
 
         float band = h / k;
-        Color reveal = st.normal.textColor;
         for (int i = 0; i < k; i++)
         {
             float mid = (i + 0.5f) / k;
             Color c = Color.Lerp(gradTop, gradBottom, mid);
-            c.a = reveal.a;
+            c.a = real.a;
             st.normal.textColor = c;
             float top = i == 0     ? y0 - 40f : y0 + i * band;
-            float bot = (reveal.a >= 0.99f || i == k - 1) ? y0 + h + 40f : y0 + (i + 1) * band;
+            float bot = (real.a >= 0.99f || i == k - 1) ? y0 + h + 40f : y0 + (i + 1) * band;
             GUI.BeginClip(new Rect(r.x - 400f, top, r.width + 800f, bot - top));
             GUI.Label(new Rect(400f, r.y - top, r.width, r.height), s, st);
             GUI.EndClip();
         }
-        st.normal.textColor = reveal;
+        st.normal.textColor = real;
     }
 
     public static GUIStyle Style(int size, TextAnchor anchor = TextAnchor.UpperLeft,

@@ -397,7 +397,7 @@ public class World : MonoBehaviour
                     PodPart(PrimitiveType.Sphere, podDome, new Vector3(cx, r1 + r2, 0), new Vector3(rs * 1.2f, rs * 0.9f, rs * 1.2f), oz, "Ring2Dome");
                     PodPart(PrimitiveType.Cube, nm, new Vector3(cx, r1 + r2 + rs * 0.45f + 1.5f, 0), new Vector3(0.12f, 3, 0.12f), oz, "TowerAntenna");
                     PodPart(PrimitiveType.Cylinder, podStem, new Vector3(cx - side * (rs * 1.8f + 1), 0.15f, 0), new Vector3(rs * 1.2f, 0.15f, rs * 1.2f), oz, "Pad");
-                    PodPart(PrimitiveType.Cylinder, nm, new Vector3(cx - side * (rs * 1.8f + 1), 0.32f, 0), new Vector3(rs * 1, 0.03f, rs * 1), oz, "PadMark");
+                    PodPart(PrimitiveType.Cylinder, nm, new Vector3(cx - side * (rs * 1.8f + 1), 0.32f, 0), new Vector3(rs, 0.03f, rs), oz, "PadMark");
                     break;
                 }
             }
@@ -460,7 +460,7 @@ public class World : MonoBehaviour
             Color col = Color.Lerp(sc[k], sc[k + 1], f);
             ringMat = Util.Flat(col);
             var g = new GameObject("SkyBand"); g.transform.SetParent(sky, false);
-            g.AddComponent<MeshFilter>().sharedMesh = RingMesh(2400f, yTop, yBot + (i < 71 ? 0f : 0f));
+            g.AddComponent<MeshFilter>().sharedMesh = RingMesh(2400f, yTop, yBot);
             var mr = g.AddComponent<MeshRenderer>(); mr.sharedMaterial = ringMat;
             mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
