@@ -55,9 +55,9 @@ public class Heroine : MonoBehaviour
         // brazos y cabeza
         armL = Limb(cr, new Vector3(-0.55f, 1.62f, 0), new Vector3(0.22f, 0.8f, 0.26f), skin);
         armR = Limb(cr, new Vector3(0.55f, 1.62f, 0), new Vector3(0.22f, 0.8f, 0.26f), skin);
-        Part(cr, shirt, new Vector3(0, 2.05f, 0), new Vector3(Scale, Scale, Scale));   // cabeza crema
+        Part(cr, shirt, new Vector3(0, 2.05f, 0), new Vector3(0.72f, 0.72f, 0.72f));   // cabeza crema
         Part(cr, new Color(0.3f, 0.95f, 1f), new Vector3(0, 2.05f, 0.37f), new Vector3(0.56f, 0.22f, 0.05f), true);            // ojos cian
-        Part(cr, new Color(1f, 0.55f, 0.15f), new Vector3(0, 2.46f, 0), new Vector3(0.12f, 0.2f, 0.12f));                      // puntita
+        Part(cr, skin, new Vector3(0, 2.46f, 0), new Vector3(0.12f, 0.2f, 0.12f));                      // puntita
 
         // Modelo 3D (Resources/Models/blirbi); si no esta, se prueba el
         // modelo "girl" y, en ultimo caso, queda el avatar de cubos.

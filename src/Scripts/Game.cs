@@ -346,7 +346,7 @@ public class Thrower : MonoBehaviour
     }
 
     // Старт броска на байке, скорость по направлению прицела плюс скорость байка.
-    Vector3 Origin { get { return new Vector3(GameManager.I.Bike.X, GameManager.I.Bike.Y + 1.8f, GameManager.I.Bike.Z); } }
+    Vector3 Origin { get { return new Vector3(GameManager.I.Bike.X, GameManager.I.Bike.Y + GameManager.ThrowHeight, GameManager.I.Bike.Z); } }
     Vector3 LaunchVel(float s)
     {
         float pr = Pitch * Mathf.Deg2Rad, yr = Yaw * Mathf.Deg2Rad;
@@ -407,8 +407,8 @@ public class Thrower : MonoBehaviour
         int i = 0;
         for (float t = step; t <= dur && i < dots.Length; i++, t += step)
         {
-            if (p0.y + v.y * t - 0.8f * t * t < 0) break;
-            var wp = Course.ToWorld(new Vector3(p0.x + v.x * t, p0.y + v.y * t - 0.8f * t * t, p0.z + v.z * t));
+            if (p0.y + v.y * t - GameManager.G * 0.5f * t * t < 0) break;
+            var wp = Course.ToWorld(new Vector3(p0.x + v.x * t, p0.y + v.y * t - GameManager.G * 0.5f * t * t, p0.z + v.z * t));
             dots[i].transform.position = wp;
             dots[i].transform.localScale = Vector3.one * Mathf.Max(0.4f, Vector3.Distance(cam, wp) * 0.012f);
             dots[i].SetActive(true);
@@ -418,7 +418,7 @@ public class Thrower : MonoBehaviour
         // Место приземления.
         if (mode == 0)
         {
-            float t = (v.y + Mathf.Sqrt(v.y * v.y + 3.2f * p0.y)) / 1.6f;
+            float t = (v.y + Mathf.Sqrt(v.y * v.y + 2f * GameManager.G * p0.y)) / GameManager.G;
             var wp = Course.ToWorld(new Vector3(p0.x + v.x * t, 0.1f, p0.z + v.z * t));
             float s = Mathf.Max(3f, Vector3.Distance(gm.Cam.transform.position, wp) * 0.04f);
             landing.transform.position = wp;

@@ -152,7 +152,7 @@ public class GameManager : MonoBehaviour
         heroMounted = true;
         hero.Walking = false; hero.Carrying = false; hero.Seated = true;
         hero.transform.SetParent(Bike.transform, false);
-        hero.transform.localPosition = Bike.SeatLocal - Vector3.up * 0.576f;
+        hero.transform.localPosition = Bike.SeatLocal - Vector3.up * Heroine.HipY;
         hero.transform.localRotation = Quaternion.identity;
         Bike.Rider = hero;
     }
@@ -195,7 +195,7 @@ public class GameManager : MonoBehaviour
         else if (t < tLoad)
         {
             hero.Walking = true; hero.Carrying = true;
-            ht.position = Vector3.Lerp(HeroHome, HeroBikeSide, Ease((t - 5f) / 1.8f));
+            ht.position = Vector3.Lerp(HeroHome, HeroBikeSide, Ease((t - tWalk) / 1.8f));
             Vector3 dir = HeroBikeSide - HeroHome;
             ht.rotation = Quaternion.Slerp(ht.rotation, Quaternion.LookRotation(dir), 8f * udt);
             CarryBoxes(1f, 0);
@@ -215,7 +215,7 @@ public class GameManager : MonoBehaviour
             LoadBoxes();
             hero.Walking = false; hero.Carrying = false;
             float k = (t - tHop) / 1.1f;
-            Vector3 seat = Bike.transform.TransformPoint(Bike.SeatLocal) - Vector3.up * 0.576f;
+            Vector3 seat = Bike.transform.TransformPoint(Bike.SeatLocal) - Vector3.up * Heroine.HipY;
             ht.position = Vector3.Lerp(HeroBikeSide, seat, Ease(k)) + Vector3.up * Mathf.Sin(Mathf.PI * Mathf.Clamp01(k)) * 0.9f;
             ht.rotation = Quaternion.Slerp(ht.rotation, Quaternion.identity, 10f * udt);
             if (k > 0.5f) hero.Seated = true;
@@ -288,7 +288,7 @@ public class GameManager : MonoBehaviour
             Util.Label(new Rect(tx, box.y + 8, 400, 36), c.who, NameStyle(c.who));
             Util.Label(new Rect(tx, box.y + 44, tw, th + 6), c.text, st);
         }
-        HudUi.Text(new Rect(W - 36 - 360, 720 - 64 + 20, 360, 30), "Клик: пропустить", 18, HudUi.Cream, TextAnchor.MiddleRight);
+        HudUi.Text(new Rect(W - HudUi.MarginX - 360, 720 - 64 + 20, 360, 30), "Клик: пропустить", 18, HudUi.Cream, TextAnchor.MiddleRight);
         if (fade > 0f)
             Util.Box(new Rect(0, 0, W, 720), new Color(.05f, .02f, .12f, fade));
     }
@@ -617,7 +617,7 @@ public class GameManager : MonoBehaviour
             if (t == null || t.Resolved) continue;
             for (float dt = 0.2f; dt <= 9f; dt += 0.05f)
             {
-                Vector3 p = p0 + v * dt + new Vector3(0, -0.8f * dt * dt, 0);
+                Vector3 p = p0 + v * dt + new Vector3(0, -G * 0.5f * dt * dt, 0);
                 Vector3 tp = t.Pos + new Vector3(0, 0, t.vz * dt);
                 Vector3 err = tp - p;
                 float m = err.magnitude;
@@ -1243,7 +1243,7 @@ public class GameManager : MonoBehaviour
     {
         Coins++;
         Tips += 10;
-        coinFlash = SlowScale;
+        coinFlash = 0.25f;
     }
 
     void BuildZone()
@@ -1301,12 +1301,12 @@ public class GameManager : MonoBehaviour
             int s = Mathf.RoundToInt(rem / Mathf.Max(3f, Bike.Speed));
             clock = (s / 60).ToString("00") + ":" + (s % 60).ToString("00");
         }
-        HudUi.OrderCard(36, 28, who, place, clock, prog, FaceColor(who));
-        if (seg.order != null) HudUi.PizzaCounter(36, 196, PizzaLeft, 3);
+        HudUi.OrderCard(HudUi.MarginX, HudUi.MarginTop, who, place, clock, prog, FaceColor(who));
+        if (seg.order != null) HudUi.PizzaCounter(HudUi.MarginX, 196, PizzaLeft, 3);
         HudUi.Progress(W, RouteProgress(), markPos, markState);
-        HudUi.Score(W - 36 - 73 - 14, Tips, Combo, coinFlash);
-        if (HudUi.PauseButton(new Rect(W - 36 - 73, 28, 73, 58))) Paused = true;
-        HudUi.Keys(36, 518);
+        HudUi.Score(W - HudUi.MarginX - 73 - 14, Tips, Combo, coinFlash);
+        if (HudUi.PauseButton(new Rect(W - HudUi.MarginX - 73, HudUi.MarginTop, 73, 58))) Paused = true;
+        HudUi.Keys(HudUi.MarginX, 518);
         HudUi.Speedo(W, Bike.Speed, 26f);
         HudUi.Heat(W, Bike.Heat, Bike.Overheated);
 

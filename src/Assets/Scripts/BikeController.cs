@@ -242,7 +242,7 @@ public class BikeController : MonoBehaviour
         if (girlOn && Rider != null) Rider.gameObject.SetActive(false);
         if (pivot != null && Input.GetKeyDown(KeyCode.F2)) { pivot.Rotate(0, 180, 0); SeatLocal.z = -SeatLocal.z; RackLocal.z = -RackLocal.z; }   // развернуть на 180 — на случай если модель стоит задом наперёд
         if (boxRoot != null) boxRoot.localPosition = RackLocal;   // стопка следует за багажником
-        if (Rider != null) { Rider.transform.localPosition = SeatLocal - Vector3.up * .576f; Rider.transform.localRotation = Quaternion.identity; }
+        if (Rider != null) { Rider.transform.localPosition = SeatLocal - Vector3.up * Heroine.HipY; Rider.transform.localRotation = Quaternion.identity; }
         if (g == null || !g.Moving) { var sh = Shake > 0 ? Shake : 0; transform.position = Course.ToWorld(X, Y + Mathf.Sin(Time.time * 55f) * sh * .5f, Z); transform.rotation = Course.Rot(Z) * Quaternion.Euler(0, 0, Mathf.Sin(Time.time * 41f) * sh * 20f); return; }
         // ввод полосы (A/D / ←/→): плавно без рывка
         if (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.LeftArrow)) lane = Mathf.Max(0, lane - 1);
@@ -282,15 +282,15 @@ public class BikeController : MonoBehaviour
             }
         }
         Speed = Mathf.Max(MinSpeed, Speed);
-        if (Grounded && lockSpeed <= 0 && Speed > 8f && (-1.6f - Course.Curv2(Z) * Speed * Speed) > .3f) { Vy = .05f; crestAir = true; }   // на гребне холма отрываемся от земли
+        if (Grounded && lockSpeed <= 0 && Speed > 8f && (-GameManager.G - Course.Curv2(Z) * Speed * Speed) > .3f) { Vy = .05f; crestAir = true; }   // на гребне холма отрываемся от земли
         if (Grounded && Input.GetKeyDown(KeyCode.Space)) Vy = JumpSpeed;   // прыжок
         // воздух: гравитация с учётом изгиба трассы
         if (!Grounded)
         {
-            Vy -= (1.6f + Course.Curv2(Z) * Speed * Speed) * dt;
+            Vy -= (GameManager.G + Course.Curv2(Z) * Speed * Speed) * dt;
             Y += Vy * dt;
             // врезаешься в ворота (брус, нависающий над дорогой): отбой
-            if (Y + 1.9f > 6.1f && Vy > -1f && RoadTiles.BeamAt(Z)) { Y = 4.2f; Vy = -2f; crestAir = false; g.HoleHit(new Vector3(X, Y + 1.5f, Z), "Врезалась в ворота! Минус 50 чаевых"); }
+            if (Y + 1.9f > RoadTiles.BeamY && Vy > -1f && RoadTiles.BeamAt(Z)) { Y = 4.2f; Vy = -2f; crestAir = false; g.HoleHit(new Vector3(X, Y + 1.5f, Z), "Врезалась в ворота! Минус 50 чаевых"); }
             if (Y <= 0f || (Y <= 0.001f && Vy < 0f)) { Y = 0f; crestAir = false; if (Vy < -1f) g.Puff(new Vector3(X, .3f, Z), new Color(.75f, .74f, .7f), .8f, 8); Vy = 0f; }
         }
         Z += Speed * dt;

@@ -127,7 +127,7 @@ public static class Course
         int guard = 0;
         while (hillNext < z && guard++ < 30)
         {
-            float len = Random.Range(90f, StartStraight);
+            float len = Random.Range(90f, 150f);
             if (ok == null || ok(hillNext - 60f, hillNext + len + 140f))
             {
                 AddHill(hillNext, len, Random.Range(2.5f, 5.5f));

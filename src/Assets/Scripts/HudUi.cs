@@ -476,7 +476,7 @@ public static class HudUi
         }
         else
         {
-            Disc(c, 84, new Color(0.9f, 0.84f, 1f, 0.95f));
+            Disc(c, 84, Edge);
             Disc(c, 81, new Color(0.45f, 0.36f, 0.66f, 0.96f));
         }
         float frac = Mathf.Clamp01(speedMs / maxMs);
@@ -524,7 +524,7 @@ public static class HudUi
         float by = 628f;
         Text(new Rect(x, by - 30, w, 26), cooling ? "ПЕРЕГРЕВ" : "Двигатель", 20,
             cooling ? new Color(1f, 0.35f, 0.30f) : Cream, TextAnchor.MiddleLeft);
-        Util.Box(new Rect(x - 3, by - 3, w + 6, 26), new Color(0.26f, 0.19f, 0.43f, 0.92f));
+        Util.Box(new Rect(x - 3, by - 3, w + 6, 26), PanelDark);
         float h2 = Mathf.Clamp01(heat);
         var col2 = Color.Lerp(Cyan, Orange, Mathf.Clamp01(h2 * 1.6f));
         if (h2 > 0.7f) col2 = Color.Lerp(Orange, new Color(1f, 0.25f, 0.2f), (h2 - 0.7f) / 0.3f);

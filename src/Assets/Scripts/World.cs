@@ -213,7 +213,7 @@ public class World : MonoBehaviour
             Part(s, PrimitiveType.Cube, wing, new Vector3(0, -0.2f, -1f * spd), new Vector3(16, 0.4f, 4) * spd);
             Part(s, PrimitiveType.Cube, wing, new Vector3(0, 1.8f * spd, -5 * spd), new Vector3(0.5f, 3, 3) * spd);
             Part(s, PrimitiveType.Sphere, bmat, new Vector3(0, 0, -8 * spd), new Vector3(2.2f, 2.2f, 2.2f) * spd);
-            Part(s, PrimitiveType.Cube, beam, new Vector3(0, 0, -8 * spd - 40f * spd), new Vector3(1.2f, 1.2f, Behind) * spd);
+            Part(s, PrimitiveType.Cube, beam, new Vector3(0, 0, -8 * spd - 40f * spd), new Vector3(1.2f, 1.2f, 80f) * spd);
             flyers.Add(new Flyer { t = s, r = RF(380f, 900f), y = RF(70f, 330f), theta = RF(0f, Mathf.PI * 2), speed = RF(30f, 70f), dir = rnd.NextDouble() < 0.5 ? -1f : 1f, phase = RF(0f, 6f) });
         }
     }
