@@ -33,7 +33,7 @@ public class ObstacleField : MonoBehaviour
         float bz = g.Bike.Z;
         if (float.IsNaN(lastBz)) lastBz = bz;
 
-        while (nextZ < bz + 30f) nextZ = bz + 30f;
+        if (nextZ < bz + 30f) nextZ = bz + 30f;
         while (nextZ < bz + 150f)
         {
             if (g.ObstaclesAllowed(nextZ)) Spawn(nextZ);
@@ -41,7 +41,7 @@ public class ObstacleField : MonoBehaviour
             nextZ += Mathf.Lerp(Gap * 1.15f, Gap * 0.75f, t) * Random.Range(0.8f, 1.3f);
         }
 
-        while (nextCoinZ < bz + 30f) nextCoinZ = bz + 30f;
+        if (nextCoinZ < bz + 30f) nextCoinZ = bz + 30f;
         while (nextCoinZ < bz + 150f)
         {
             int lane = Random.Range(0, 3);

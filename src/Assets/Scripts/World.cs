@@ -6,7 +6,7 @@ public class World : MonoBehaviour
     class Item { public Transform t; public float offset, bx, by; public Quaternion rot; }
     readonly List<Item> items = new List<Item>();
     readonly List<Transform> followers = new List<Transform>();
-    const float Behind = 80f, L = 640f;
+    const float Behind = 80f, LoopLength = 640f;
     Transform ground, sky;
     Transform[] streaks, motes;
     float[] sx, sy, sz, mx, my, mz;
@@ -208,12 +208,12 @@ public class World : MonoBehaviour
         for (int i = 0; i < 14; i++)
         {
             var sg = new GameObject("FlyShip"); var s = sg.transform; s.SetParent(far, false);
-            float spd = (i % 3 == 0) ? 2.2f : 1f;
-            Part(s, PrimitiveType.Sphere, hull, new Vector3(0, 0, 0), new Vector3(5, 2.4f, 16) * spd);
-            Part(s, PrimitiveType.Cube, wing, new Vector3(0, -0.2f, -1f * spd), new Vector3(16, 0.4f, 4) * spd);
-            Part(s, PrimitiveType.Cube, wing, new Vector3(0, 1.8f * spd, -5 * spd), new Vector3(0.5f, 3, 3) * spd);
-            Part(s, PrimitiveType.Sphere, bmat, new Vector3(0, 0, -8 * spd), new Vector3(2.2f, 2.2f, 2.2f) * spd);
-            Part(s, PrimitiveType.Cube, beam, new Vector3(0, 0, -8 * spd - 40f * spd), new Vector3(1.2f, 1.2f, 80f) * spd);
+            float size = (i % 3 == 0) ? 2.2f : 1f;
+            Part(s, PrimitiveType.Sphere, hull, new Vector3(0, 0, 0), new Vector3(5, 2.4f, 16) * size);
+            Part(s, PrimitiveType.Cube, wing, new Vector3(0, -0.2f, -1f * size), new Vector3(16, 0.4f, 4) * size);
+            Part(s, PrimitiveType.Cube, wing, new Vector3(0, 1.8f * size, -5 * size), new Vector3(0.5f, 3, 3) * size);
+            Part(s, PrimitiveType.Sphere, bmat, new Vector3(0, 0, -8 * size), new Vector3(2.2f, 2.2f, 2.2f) * size);
+            Part(s, PrimitiveType.Cube, beam, new Vector3(0, 0, -8 * size - 40f * size), new Vector3(1.2f, 1.2f, 80f) * size);
             flyers.Add(new Flyer { t = s, r = RF(380f, 900f), y = RF(70f, 330f), theta = RF(0f, Mathf.PI * 2), speed = RF(30f, 70f), dir = rnd.NextDouble() < 0.5 ? -1f : 1f, phase = RF(0f, 6f) });
         }
     }
@@ -253,7 +253,7 @@ public class World : MonoBehaviour
             float d = kind == 2 ? Random.Range(50f, 110f) : kind == 1 ? Random.Range(16f, 34f) : Random.Range(4f, 13f);
             float rim = d * 0.5f * 1.35f;
             float x = RandomSign() * (rim + 11f + (kind == 2 ? Random.Range(10f, 120f) : (Random.value < 0.4f ? Random.Range(0f, 14) : Random.Range(5f, 110f))));
-            float oz = Random.Range(0, L);
+            float oz = Random.Range(0, LoopLength);
             float depth = Mathf.Clamp(d * 0.022f, 0.12f, 1.6f);
             var cg = Util.Prim(PrimitiveType.Cube, Color.white, new Vector3(x, 0, 0), new Vector3(d * 0.5f, depth, d * 0.5f), "Crater", false);
             cg.GetComponent<MeshFilter>().sharedMesh = craterMeshes[i % 3];
@@ -270,7 +270,7 @@ public class World : MonoBehaviour
             float s = Random.Range(0.6f, 2.4f);
             var rock = Util.Prim(PrimitiveType.Cube, new Color(0.30f, 0.28f, 0.40f), new Vector3(RandomSign() * Random.Range(16f, 100f), s * 0.4f, 0), new Vector3(s, s * 0.8f, s * 1.2f), "Rock", false);
             rock.transform.rotation = Quaternion.Euler(Random.Range(0, 30f), Random.Range(0, 360f), Random.Range(0, 30f));
-            Reg(rock, Random.Range(0, L));
+            Reg(rock, Random.Range(0, LoopLength));
         }
         // city
         var winMats = new Material[] {
@@ -287,7 +287,7 @@ public class World : MonoBehaviour
         };
         for (int i = 0; i < 40; i++)
         {
-            float side = RandomSign(), oz = Random.Range(0, L);
+            float side = RandomSign(), oz = Random.Range(0, LoopLength);
             if (i % 2 == 0)
             {
                 float r = Random.Range(3.5f, 6.5f), h = Random.Range(12f, 55f);
@@ -298,8 +298,8 @@ public class World : MonoBehaviour
                 Reg(Util.Prim(PrimitiveType.Sphere, new Color(0.58f, 0.46f, 0.78f), new Vector3(x, h, 0), new Vector3(r * 2.4f, r * 1.4f, r * 2.4f), "Dome", false), oz);
                 Reg(Util.Prim(PrimitiveType.Cube, Neon(i + 1), new Vector3(x, h + r * 0.7f + 2f, 0), new Vector3(0.3f, 4.0f, 0.3f), "Antenna", true), oz);
                 // panes on the tower's road-facing side
-                int coilWindows = Random.Range(3, 7);
-                for (int cw = 0; cw < coilWindows; cw++)
+                int windowRows = Random.Range(3, 7);
+                for (int row = 0; row < windowRows; row++)
                 {
                     float wy = Random.Range(3f, h - 2f);
                     int ci = Random.Range(0, 4);
@@ -367,7 +367,7 @@ public class World : MonoBehaviour
         };
         for (int k = 0; k < 22; k++)
         {
-            float side = RandomSign(), oz = Random.Range(0, L);
+            float side = RandomSign(), oz = Random.Range(0, LoopLength);
             float cx = side * Random.Range(20f, 62f), rs = Random.Range(3f, 5.5f);
             var nm = podNeon[Random.Range(0, 4)];
             switch (k % 3)
@@ -390,12 +390,12 @@ public class World : MonoBehaviour
                 }
                 default: // tower + pad
                 {
-                    float r1 = Random.Range(2, 3.2f), r2 = Random.Range(1.6f, 2.6f);
-                    PodPart(PrimitiveType.Cylinder, podBase, new Vector3(cx, r1 * 0.5f, 0), new Vector3(rs * 1.8f, r1 * 0.5f, rs * 1.8f), oz, "Ring1");
-                    PodPart(PrimitiveType.Cylinder, nm, new Vector3(cx, r1 * 0.5f, 0), new Vector3(rs * 1.86f, 0.1f, rs * 1.86f), oz, "Ring1Neon");
-                    PodPart(PrimitiveType.Cylinder, podStem, new Vector3(cx, r1 + r2 * 0.5f, 0), new Vector3(rs * 1.2f, r2 * 0.5f, rs * 1.2f), oz, "Ring2");
-                    PodPart(PrimitiveType.Sphere, podDome, new Vector3(cx, r1 + r2, 0), new Vector3(rs * 1.2f, rs * 0.9f, rs * 1.2f), oz, "Ring2Dome");
-                    PodPart(PrimitiveType.Cube, nm, new Vector3(cx, r1 + r2 + rs * 0.45f + 1.5f, 0), new Vector3(0.12f, 3, 0.12f), oz, "TowerAntenna");
+                    float h1 = Random.Range(2, 3.2f), h2 = Random.Range(1.6f, 2.6f);
+                    PodPart(PrimitiveType.Cylinder, podBase, new Vector3(cx, h1 * 0.5f, 0), new Vector3(rs * 1.8f, h1 * 0.5f, rs * 1.8f), oz, "Ring1");
+                    PodPart(PrimitiveType.Cylinder, nm, new Vector3(cx, h1 * 0.5f, 0), new Vector3(rs * 1.86f, 0.1f, rs * 1.86f), oz, "Ring1Neon");
+                    PodPart(PrimitiveType.Cylinder, podStem, new Vector3(cx, h1 + h2 * 0.5f, 0), new Vector3(rs * 1.2f, h2 * 0.5f, rs * 1.2f), oz, "Ring2");
+                    PodPart(PrimitiveType.Sphere, podDome, new Vector3(cx, h1 + h2, 0), new Vector3(rs * 1.2f, rs * 0.9f, rs * 1.2f), oz, "Ring2Dome");
+                    PodPart(PrimitiveType.Cube, nm, new Vector3(cx, h1 + h2 + rs * 0.45f + 1.5f, 0), new Vector3(0.12f, 3, 0.12f), oz, "TowerAntenna");
                     PodPart(PrimitiveType.Cylinder, podStem, new Vector3(cx - side * (rs * 1.8f + 1), 0.15f, 0), new Vector3(rs * 1.2f, 0.15f, rs * 1.2f), oz, "Pad");
                     PodPart(PrimitiveType.Cylinder, nm, new Vector3(cx - side * (rs * 1.8f + 1), 0.32f, 0), new Vector3(rs, 0.03f, rs), oz, "PadMark");
                     break;
@@ -427,12 +427,12 @@ public class World : MonoBehaviour
                 for (int tries = 0; tries < 60 && !ok; tries++)
                 {
                     hx = RandomSign() * Random.Range(28f, 110f);
-                    hz = Random.Range(0, L);
+                    hz = Random.Range(0, LoopLength);
                     ok = true;
                     foreach (var o in taken)
                     {
                         float dz = Mathf.Abs(hz - o.y);
-                        dz = Mathf.Min(dz, L - dz);
+                        dz = Mathf.Min(dz, LoopLength - dz);
                         float dx = hx - o.x, min = rad + o.z + 1.5f;
                         if (dx * dx + dz * dz < min * min) { ok = false; break; }
                     }
@@ -453,14 +453,14 @@ public class World : MonoBehaviour
             new Color(0.05f,0.02f,0.12f), new Color(0.008f,0.004f,0.03f), new Color(0.002f,0.001f,0.010f), new Color(0.002f,0.001f,0.010f) };
         for (int i = 0; i < 72; i++)
         {
-            float yTop = -80f + 2780f * Mathf.Pow(i / 72f, 1.5f), yBot = -80f + 2780f * Mathf.Pow((i + 1) / 72f, 1.5f);
-            float y = (yTop + yBot) * 0.5f; int k = 0;
+            float yBot = -80f + 2780f * Mathf.Pow(i / 72f, 1.5f), yTop = -80f + 2780f * Mathf.Pow((i + 1) / 72f, 1.5f);
+            float y = (yBot + yTop) * 0.5f; int k = 0;
             while (k < stopY.Length - 2 && y > stopY[k + 1]) k++;
             float f = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(stopY[k], stopY[k + 1], y));
             Color col = Color.Lerp(sc[k], sc[k + 1], f);
             ringMat = Util.Flat(col);
             var g = new GameObject("SkyBand"); g.transform.SetParent(sky, false);
-            g.AddComponent<MeshFilter>().sharedMesh = RingMesh(2400f, yTop, yBot);
+            g.AddComponent<MeshFilter>().sharedMesh = RingMesh(2400f, yBot, yTop);
             var mr = g.AddComponent<MeshRenderer>(); mr.sharedMaterial = ringMat;
             mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
@@ -468,8 +468,8 @@ public class World : MonoBehaviour
         var star = Resources.GetBuiltinResource<Mesh>("Cube.fbx");
         var starCol = new Color[] { new Color(0.75f, 0.8f, 1f), new Color(1f, 1f, 1f), new Color(1f, 0.92f, 0.7f) };
         int[] starCounts = { 1100, 700, 260 };
-        float[] starSizes = { 2.2f, 3.5f, 5.0f };
-        float[] starSpread = { 4f, 6f, 9f };
+        float[] starMinSize = { 2.2f, 3.5f, 5.0f };
+        float[] starMaxSize = { 4f, 6f, 9f };
         for (int layer = 0; layer < 3; layer++)
         {
             var combines = new CombineInstance[starCounts[layer]];
@@ -477,7 +477,7 @@ public class World : MonoBehaviour
             {
                 float az = Random.Range(-2.3f, 2.3f), el = Mathf.Lerp(0.03f, 1.15f, Mathf.Sqrt(Random.value));
                 var dir = new Vector3(Mathf.Cos(el) * Mathf.Sin(az), Mathf.Sin(el), Mathf.Cos(el) * Mathf.Cos(az));
-                float s = Random.Range(starSizes[layer], starSpread[layer]);
+                float s = Random.Range(starMinSize[layer], starMaxSize[layer]);
                 combines[i].mesh = star;
                 combines[i].transform = Matrix4x4.TRS(dir * 1800, Quaternion.LookRotation(dir) * Quaternion.Euler(0, 0, 45), Vector3.one * s);
             }
@@ -506,7 +506,7 @@ public class World : MonoBehaviour
         var forestMat = Util.Mat(new Color(0.13f, 0.46f, 0.22f), true);
         var forestDk = Util.Mat(new Color(0.07f, 0.33f, 0.16f), true);
         var desertMat = Util.Mat(new Color(0.58f, 0.49f, 0.28f), true);
-        var landMat = Util.Mat(new Color(0.72f, 0.75f, 0.82f), true);
+        var cloudMat = Util.Mat(new Color(0.72f, 0.75f, 0.82f), true);
         var rndE = new System.Random(11);
         System.Func<double, double, float> RD = (lo, hi) => (float)(lo + rndE.NextDouble() * (hi - lo));
         for (int i = 0; i < 9; i++)
@@ -517,19 +517,19 @@ public class World : MonoBehaviour
             for (int j = 0; j < 9; j++)
             {
                 var nrm = (center + Random.insideUnitSphere * 0.38f).normalized;
-                float sz = RD(70, 170);
+                float size = RD(70, 170);
                 var mat = j % 4 == 3 ? desertMat : (j % 2 == 0 ? forestMat : forestDk);
-                AddEarthPatch(earthRoot, nrm, sz, RD(0.6, 1.0), 25f, 1.5f + j * 0.12f, mat);
+                AddEarthPatch(earthRoot, nrm, size, RD(0.6, 1.0), 25f, 1.5f + j * 0.12f, mat);
             }
         }
         // drifting ash clouds
         for (int i = 0; i < 34; i++)
         {
             var nrm = Random.onUnitSphere;
-            AddEarthPatch(earthRoot, nrm, RD(40, 110), RD(0.25, 0.5), 12f, 6f + (i % 5) * 0.4f, landMat);
+            AddEarthPatch(earthRoot, nrm, RD(40, 110), RD(0.25, 0.5), 12f, 6f + (i % 5) * 0.4f, cloudMat);
         }
-        AddEarthPatch(earthRoot, Vector3.up, 250f, 1f, 25f, 3f, landMat);
-        AddEarthPatch(earthRoot, Vector3.down, 250f, 1f, 25f, 3f, landMat);
+        AddEarthPatch(earthRoot, Vector3.up, 250f, 1f, 25f, 3f, cloudMat);
+        AddEarthPatch(earthRoot, Vector3.down, 250f, 1f, 25f, 3f, cloudMat);
         // sun
         var sunDir = new Vector3(0.47f, 0.2f, 0.85f).normalized;
         Vector3 sunPos = sunDir * 2300f;
@@ -618,12 +618,12 @@ public class World : MonoBehaviour
         var gm = GameManager.I;
         if (gm == null || gm.Cam == null || gm.Bike == null) return;
         var camPos = gm.Cam.transform.position;
-        float camZ = gm.Bike.Z;
-        float windowStart = camZ - 10f - Behind;
+        float bikeZ = gm.Bike.Z;
+        float windowStart = bikeZ - 10f - Behind;
 
         foreach (var it in items)
         {
-            float d = windowStart + Mathf.Repeat(it.offset - windowStart, L);
+            float d = windowStart + Mathf.Repeat(it.offset - windowStart, LoopLength);
             it.t.position = Course.ToWorld(it.bx, it.by, d);
             if (Mathf.Abs(it.bx) > 14f)
                 it.t.position = new Vector3(it.t.position.x, it.by, it.t.position.z);
@@ -633,7 +633,7 @@ public class World : MonoBehaviour
         var groundOffset = new Vector2(camPos.x, camPos.z) / GroundTile;
         groundMat.mainTextureOffset = groundOffset; if (groundMat.HasProperty("_BaseMap")) groundMat.SetTextureOffset("_BaseMap", groundOffset);
         sky.position = new Vector3(camPos.x, 0, camPos.z);
-        float yawDeg = Course.Yaw(camZ) * Mathf.Rad2Deg;
+        float yawDeg = Course.Yaw(bikeZ) * Mathf.Rad2Deg;
         sky.rotation = Quaternion.Euler(0, yawDeg * 0.3f, 0);
         far.position = new Vector3(camPos.x, 0, camPos.z);
         far.rotation = Quaternion.Euler(0, yawDeg * 0.6f, 0);
@@ -650,9 +650,9 @@ public class World : MonoBehaviour
         // motes
         for (int i = 0; i < motes.Length; i++)
         {
-            if (mz[i] < camZ - 8 || mz[i] > camZ + 75)
+            if (mz[i] < bikeZ - 8 || mz[i] > bikeZ + 75)
             {
-                mx[i] = gm.Bike.X + Random.Range(-28f, 28f); my[i] = Random.Range(0.4f, 9f); mz[i] = camZ + Random.Range(5f, 75f);
+                mx[i] = gm.Bike.X + Random.Range(-28f, 28f); my[i] = Random.Range(0.4f, 9f); mz[i] = bikeZ + Random.Range(5f, 75f);
             }
             mx[i] += Mathf.Sin(Time.time * 0.4f + i) * 0.25f * Time.deltaTime;
             my[i] += Mathf.Cos(Time.time * 0.3f + i * 1.7f) * 0.2f * Time.deltaTime;
@@ -691,11 +691,11 @@ public class World : MonoBehaviour
             var s = streaks[i];
             if (!riding || intensity <= 0.02f) { s.gameObject.SetActive(false); continue; }
             s.gameObject.SetActive(true);
-            if (sz[i] < camZ - 6 || sz[i] > camZ + Behind)
+            if (sz[i] < bikeZ - 6 || sz[i] > bikeZ + 80f)
             {
                 sx[i] = gm.Bike.X * 0.5f + RandomSign() * Random.Range(3f, 9f);
                 sy[i] = Random.Range(0.3f, 5f);
-                sz[i] = camZ + Random.Range(15f, 70f);
+                sz[i] = bikeZ + Random.Range(15f, 70f);
             }
             s.position = Course.ToWorld(sx[i], sy[i], sz[i]);
             s.rotation = Course.Rot(sz[i]);
