@@ -39,7 +39,7 @@ public class Heroine : MonoBehaviour
 
         Color skin = new Color(1f, 0.55f, 0.15f);          // naranja
         Color blue = new Color(0.25f, 0.18f, 0.42f);       // azul oscuro
-        Color shirt = new Color(0.96f, 0.92f, 0.82f);      // crema
+        Color cream = new Color(0.96f, 0.92f, 0.82f);      // crema
 
         // piernas
         legL = Limb(cr, new Vector3(-0.2f, 0.8f, 0), new Vector3(0.3f, 0.8f, 0.34f), blue);
@@ -50,12 +50,12 @@ public class Heroine : MonoBehaviour
         // pelo morado
         Part(cr, new Color(0.43f, 0.34f, 0.63f), new Vector3(0, 1.30f, -0.37f), new Vector3(0.6f, 0.6f, 0.26f));
         // cinturon crema
-        Part(cr, shirt, new Vector3(0, 0.84f, 0), new Vector3(0.88f, 0.1f, 0.54f));
+        Part(cr, cream, new Vector3(0, 0.84f, 0), new Vector3(0.88f, 0.1f, 0.54f));
 
         // brazos y cabeza
         armL = Limb(cr, new Vector3(-0.55f, 1.62f, 0), new Vector3(0.22f, 0.8f, 0.26f), skin);
         armR = Limb(cr, new Vector3(0.55f, 1.62f, 0), new Vector3(0.22f, 0.8f, 0.26f), skin);
-        Part(cr, shirt, new Vector3(0, 2.05f, 0), new Vector3(0.72f, 0.72f, 0.72f));   // cabeza crema
+        Part(cr, cream, new Vector3(0, 2.05f, 0), new Vector3(0.72f, 0.72f, 0.72f));   // cabeza crema
         Part(cr, new Color(0.3f, 0.95f, 1f), new Vector3(0, 2.05f, 0.37f), new Vector3(0.56f, 0.22f, 0.05f), true);            // ojos cian
         Part(cr, skin, new Vector3(0, 2.46f, 0), new Vector3(0.12f, 0.2f, 0.12f));                      // puntita
 

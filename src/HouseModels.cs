@@ -124,12 +124,11 @@ public static class HouseModels
             }
             if (nL == 0 || nH == 0) continue;
             rLow /= nL; rHigh /= nH;
-            float z = Mathf.Max(rLow, rHigh) / Mathf.Max(0.0001f, Mathf.Min(rLow, rHigh));
-            if (z > best)
+            float ratio = Mathf.Max(rLow, rHigh) / Mathf.Max(0.0001f, Mathf.Min(rLow, rHigh));
+            if (ratio > best)
             {
-                best = z;
-                var ax2 = Vector3.zero; ax2[ax] = rHigh > rLow ? 1f : -1f;
-                bestAxis = ax2;
+                best = ratio;
+                bestAxis = Vector3.zero; bestAxis[ax] = rHigh > rLow ? 1f : -1f;
             }
         }
         // sin diferencia clara entre extremos

@@ -402,7 +402,7 @@ public class Thrower : MonoBehaviour
         float ctrlS = charging ? S : Mathf.Lerp(minS, maxS, 0.5f);
         Vector3 v = LaunchVel(ctrlS), p0 = Origin;
         float dur = mode == 1 ? 1f : horizon;
-        var cam = gm.Cam.transform.position;
+        var camPos = gm.Cam.transform.position;
 
         int i = 0;
         for (float t = step; t <= dur && i < dots.Length; i++, t += step)
@@ -410,7 +410,7 @@ public class Thrower : MonoBehaviour
             if (p0.y + v.y * t - GameManager.G * 0.5f * t * t < 0) break;
             var wp = Course.ToWorld(new Vector3(p0.x + v.x * t, p0.y + v.y * t - GameManager.G * 0.5f * t * t, p0.z + v.z * t));
             dots[i].transform.position = wp;
-            dots[i].transform.localScale = Vector3.one * Mathf.Max(0.4f, Vector3.Distance(cam, wp) * 0.012f);
+            dots[i].transform.localScale = Vector3.one * Mathf.Max(0.4f, Vector3.Distance(camPos, wp) * 0.012f);
             dots[i].SetActive(true);
         }
         for (int j = i; j < dots.Length; j++) dots[j].SetActive(false);

@@ -500,7 +500,7 @@ public class GameManager : MonoBehaviour
         float W = Util.UI();
         if (menuBg != null) GUI.DrawTexture(new Rect(0, 0, W, 720), menuBg, ScaleMode.ScaleAndCrop);
         Util.Box(new Rect(0, 0, W, 720), new Color(.05f, .02f, .12f, .55f));
-        Util.Label(new Rect(36, 28, W - 72, 44), seg.title, Util.Style(26, TextAnchor.UpperLeft));
+        Util.Label(new Rect(HudUi.MarginX, HudUi.MarginTop, W - 72, 44), seg.title, Util.Style(26, TextAnchor.UpperLeft));
         var ln = seg.lines[lineIndex];
         float tw = Mathf.Min(1000f, W - 72f);
         var st = Util.Style(26, TextAnchor.UpperLeft, true);
@@ -557,13 +557,13 @@ public class GameManager : MonoBehaviour
     }
     void DrawComm(float W, Line cur, float age, float left, float y)
     {
-        var mr = Util.Style(21, TextAnchor.UpperLeft, true);
+        var st = Util.Style(21, TextAnchor.UpperLeft, true);
         float tw = Mathf.Min(620f, W - 72f - 180f);
-        float th = mr.CalcHeight(new GUIContent(cur.text), tw);
+        float th = st.CalcHeight(new GUIContent(cur.text), tw);
         float ch = Mathf.Max(104f, 52f + th);
         float w = tw + 150f;
-        const float dt = 0.28f;
-        float u = Mathf.Clamp01(age / dt), d = Mathf.Clamp01(left / dt);
+        const float slideTime = 0.28f;
+        float u = Mathf.Clamp01(age / slideTime), d = Mathf.Clamp01(left / slideTime);
         float k = Mathf.Min(1f - (1f - u) * (1f - u), d * d * (3f - 2f * d));
         float yy = Mathf.Lerp(-ch - 20f, y, k);
         Rect box = new Rect((W - w) / 2f, yy, w, ch);
@@ -576,7 +576,7 @@ public class GameManager : MonoBehaviour
         Util.Box(new Rect(box.xMax - 26, box.y + 14, 10, 10), new Color(c.r, c.g, c.b, blink));
         Util.Label(new Rect(tx, box.y + 8, 360, 34), cur.who, NameStyle(cur.who));
         int n = Mathf.Min(cur.text.Length, (int)(age * 60f));
-        Util.Label(new Rect(tx, box.y + 42, tw, th + 6), cur.text.Substring(0, n), mr);
+        Util.Label(new Rect(tx, box.y + 42, tw, th + 6), cur.text.Substring(0, n), st);
     }
     void UpdateRadio(float udt)
     {
@@ -647,7 +647,7 @@ public class GameManager : MonoBehaviour
         int pts = (perfect ? 100 : 50) + Mathf.Min(Combo, 10) * 5;
         Tips += pts;
         Puff(t.Pos, new Color(1, .9f, .3f), ScaleAt(t.Pos, .02f), 8);
-        Resolve(true, (perfect ? "Идеально! " : "Хорошо! ") + Comments.Get(CustomerName, perfect ? "perfect" : "edge"));
+        Resolve(true, (perfect ? "Идеально! " : "Хорошо! ") + Comments.Get(CustomerName, perfect ? Comments.Perfect : Comments.Edge));
     }
     public void PizzaMiss(Target t, MissKind k)
     {
@@ -655,9 +655,9 @@ public class GameManager : MonoBehaviour
         string line;
         switch (k)
         {
-            case MissKind.Under: line = Comments.Get(CustomerName, "under"); break;
-            case MissKind.Over: line = Comments.Get(CustomerName, "over"); break;
-            default: line = Comments.Get(CustomerName, "smash"); break;
+            case MissKind.Under: line = Comments.Get(CustomerName, Comments.Under); break;
+            case MissKind.Over: line = Comments.Get(CustomerName, Comments.Over); break;
+            default: line = Comments.Get(CustomerName, Comments.Smash); break;
         }
         string head = k == MissKind.Under ? "Недолёт!" : k == MissKind.Over ? "Перелёт!" : "Мимо!";
         line = head + " " + line;
@@ -986,7 +986,7 @@ public class GameManager : MonoBehaviour
                 if (phase == Phase.Zone && !inZone && Pizzas.Count == 0)
                 {
                     Combo = 0;
-                    Resolve(false, "Проехала мимо! " + Comments.Get(CustomerName, "missed"));
+                    Resolve(false, "Проехала мимо! " + Comments.Get(CustomerName, Comments.Missed));
                 }
             }
             float cooldownLen = segIndex + 1 < segs.Count && !segs[segIndex + 1].dialog && segs[segIndex + 1].order == null ? 110f : 260f;
@@ -1137,8 +1137,8 @@ public class GameManager : MonoBehaviour
             mdl.transform.localPosition = new Vector3(mid + side * 4f, 0f, 0f);
             mdl.transform.localRotation = Quaternion.Euler(0f, side > 0 ? PizzeriaYaw : 90f, 0);
             // тротуар перед входом модели
-            const float prim = 10f;
-            float wx = mid + side * 4f - side * prim;
+            const float walkOff = 10f;
+            float wx = mid + side * 4f - side * walkOff;
             mk(PrimitiveType.Cube, new Color(.20f, .14f, .34f), new Vector3(wx - side * 1.5f, .06f, 0f), new Vector3(5.2f, .12f, 3.6f), "Walkway", false);
             for (int i = 0; i < 4; i++)
                 mk(PrimitiveType.Cube, cGold, new Vector3(wx - side * 1.5f + side * (i - 1.5f) * 1.2f, .14f, 0f), new Vector3(.5f, .05f, .5f), "WalkLight", true);
@@ -1180,15 +1180,15 @@ public class GameManager : MonoBehaviour
                 mk(PrimitiveType.Cube, i % 2 == 0 ? cNeon : cGold, new Vector3(mid + Mathf.Cos(a) * 11.3f, 4.5f, Mathf.Sin(a) * 11.3f), new Vector3(.35f, .35f, .35f), "RimLight", true);
             }
             // вывеска-пицца на столбе: диски корочки, сыра, пепперони и зелени
-            float sxc = mid - side * 8f, syp = 15.5f;
+            float signX = mid - side * 8f, signY = 15.5f;
             System.Func<PrimitiveType, Color, float, float, float, float, float, GameObject> signSeg =
                 (t, c, off, dia, th, dy, dz) =>
                 {
-                    var g = mk(t, c, new Vector3(sxc - side * off, syp + dy, dz), new Vector3(dia, th, dia), "PizzaSign", true);
+                    var g = mk(t, c, new Vector3(signX - side * off, signY + dy, dz), new Vector3(dia, th, dia), "PizzaSign", true);
                     g.transform.localRotation = Quaternion.Euler(0, 0, 90);
                     return g;
                 };
-            mk(PrimitiveType.Cylinder, new Color(.22f, .16f, .36f), new Vector3(sxc + side * .3f, 7.3f, 0), new Vector3(.7f, 2.6f, .7f), "SignPole", false);
+            mk(PrimitiveType.Cylinder, new Color(.22f, .16f, .36f), new Vector3(signX + side * .3f, 7.3f, 0), new Vector3(.7f, 2.6f, .7f), "SignPole", false);
             signSeg(PrimitiveType.Cylinder, cCyan, 0f, 13f, .12f, 0f, 0f);
             signSeg(PrimitiveType.Cylinder, new Color(.85f, .5f, .15f), .2f, 12f, .45f, 0f, 0f);
             signSeg(PrimitiveType.Cylinder, new Color(1f, .78f, .22f), .5f, 10.4f, .4f, 0f, 0f);
@@ -1263,9 +1263,9 @@ public class GameManager : MonoBehaviour
         }
         foreach (float px in new float[] { -5.8f, 5.8f })
         {
-            var py = Util.Prim(PrimitiveType.Cube, c, Vector3.zero, new Vector3(.4f, 6, .4f), "Pylon", true);
-            py.transform.SetParent(zoneGo, false);
-            py.transform.localPosition = new Vector3(px, 3, -o.zoneHalf);
+            var pylon = Util.Prim(PrimitiveType.Cube, c, Vector3.zero, new Vector3(.4f, 6, .4f), "Pylon", true);
+            pylon.transform.SetParent(zoneGo, false);
+            pylon.transform.localPosition = new Vector3(px, 3, -o.zoneHalf);
         }
         var gate = Util.Prim(PrimitiveType.Cube, c, Vector3.zero, new Vector3(12.0f, 0.4f, 0.4f), "Gate", true);
         gate.transform.SetParent(zoneGo, false);

@@ -182,7 +182,7 @@ public static class HudUi
     /// <summary>плоская пицца-монета, запасной вариант вместо 3D-рендера</summary>
     public static void CoinIcon(Rect r)
     {
-        var c = new Vector2(r.center.x, r.center.y);
+        var c = r.center;
         float rad = r.width * 0.5f;
         Disc(c, rad, new Color(1f, 0.82f, 0.20f));
         Disc(c, rad * 0.78f, new Color(1f, 0.56f, 0.10f));
