@@ -34,8 +34,8 @@ public static class HouseModels
         var m = Object.Instantiate(pref, root.transform);
         m.transform.localPosition = Vector3.zero;
         m.transform.localRotation = Quaternion.identity;
-        foreach (var c in m.GetComponentsInChildren<Camera>(true)) Object.Destroy(c.gameObject);
-        foreach (var l in m.GetComponentsInChildren<Light>(true)) Object.Destroy(l.gameObject);
+        foreach (var c in m.GetComponentsInChildren<Camera>(true)) Object.DestroyImmediate(c.gameObject);
+        foreach (var l in m.GetComponentsInChildren<Light>(true)) Object.DestroyImmediate(l.gameObject);
         var rends = m.GetComponentsInChildren<Renderer>(true);
         if (rends.Length == 0) { Object.Destroy(root); return null; }
 

@@ -34,7 +34,7 @@ public static class Program
             if (line.Length == 0 || line.StartsWith("#")) continue;
             if (line == "quit") break;
             try { if (!Execute(line.Split(' ', StringSplitOptions.RemoveEmptyEntries))) Console.WriteLine("? " + line); }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("? " + line); }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("? " + line); }
         }
         if (Player.QuitRequested) Console.WriteLine("[the game quit]");
         foreach (var e in Player.Errors) Console.Error.WriteLine(e);

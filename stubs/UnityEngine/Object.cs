@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the base of every engine object, with the
-// engine's null for destroyed objects, Destroy, Instantiate and the object finders.
+// engine's null for destroyed objects, Destroy, DestroyImmediate, Instantiate and the object finders.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,6 +30,10 @@ namespace UnityEngine
         public static void Destroy(Object o, float t)
         {
             if (!Dead(o)) Player.ScheduleDestroy(o, t);
+        }
+        public static void DestroyImmediate(Object o)
+        {
+            if (!Dead(o)) Player.DestroyNow(o);
         }
 
         public static void DontDestroyOnLoad(Object o)

@@ -170,7 +170,7 @@ namespace UnityEngine
             doomed.Add(new KeyValuePair<Object, float>(o, Time.time + Math.Max(0f, t)));
         }
 
-        static void DestroyNow(Object o)
+        internal static void DestroyNow(Object o)
         {
             if (o is Transform tr) o = tr.gameObject;
             if (o.destroyed) return;
